@@ -16,6 +16,9 @@ namespace TalvoBex
 	{
 		private Semaphore m_semaphore;
 
+		// Where the platform has no named semaphores (Linux), a named mutex serialises the opens.
+		private Mutex m_mutex;
+
 		private Stream m_stream;
 
 		private string m_path;
@@ -65,6 +68,10 @@ namespace TalvoBex
 			{
 				NoAccessToGlobalSemaphone = true;
 			}
+			catch (PlatformNotSupportedException)
+			{
+				m_mutex = new Mutex(false, string.Format("Global\\{0}", path.Replace('\\', '_').Replace('/', '_')));
+			}
 			if (globalSemaphoreNotFound)
 			{
 				// Everyone is looked up by its well-known SID and then translated, so the account
@@ -76,13 +83,13 @@ namespace TalvoBex
 				rule = new SemaphoreAccessRule(accountName, SemaphoreRights.ReadPermissions | SemaphoreRights.ChangePermissions, AccessControlType.Allow);
 				semaphoreSecurity.AddAccessRule(rule);
 				// An initial and maximum count of 1 lets only one opener hold the lock at a time.
-				m_semaphore = new Semaphore(1, 1, string.Format("Global\\{0}", path.Replace('\\', '/')), out createdNew, semaphoreSecurity);
+				m_semaphore = SemaphoreAcl.Create(1, 1, string.Format("Global\\{0}", path.Replace('\\', '/')), out createdNew, semaphoreSecurity);
 			}
 			else if (NoAccessToGlobalSemaphone)
 			{
 				// Opens with permission rights only so the ACL can be rewritten, then reopens with
 				// default rights once Everyone may wait and release.
-				m_semaphore = Semaphore.OpenExisting(string.Format("Global\\{0}", path.Replace('\\', '/')), SemaphoreRights.ChangePermissions | SemaphoreRights.ReadPermissions);
+				m_semaphore = SemaphoreAcl.OpenExisting(string.Format("Global\\{0}", path.Replace('\\', '/')), SemaphoreRights.ChangePermissions | SemaphoreRights.ReadPermissions);
 				SemaphoreSecurity security = m_semaphore.GetAccessControl();
 				string user = ((NTAccount)new SecurityIdentifier(WellKnownSidType.WorldSid, null).Translate(typeof(NTAccount))).Value;
 				SemaphoreAccessRule rule = new SemaphoreAccessRule(user, SemaphoreRights.Modify | SemaphoreRights.Synchronize, AccessControlType.Deny);
@@ -106,7 +113,7 @@ namespace TalvoBex
 			}
 			// Blocks until no other holder remains, so every Open must be paired with Close or
 			// Dispose.
-			m_semaphore.WaitOne();
+			(m_mutex ?? (WaitHandle)m_semaphore).WaitOne();
 			m_stream = File.Open(m_path, m_fileMode, m_fileAccess, m_fileShare);
 		}
 
@@ -118,7 +125,7 @@ namespace TalvoBex
 			}
 			// On timeout the stream stays null, so Close will not release a count this instance
 			// never took.
-			if (m_semaphore.WaitOne(span))
+			if ((m_mutex ?? (WaitHandle)m_semaphore).WaitOne(span))
 			{
 				m_stream = File.Open(m_path, m_fileMode, m_fileAccess, m_fileShare);
 				return true;
@@ -134,7 +141,14 @@ namespace TalvoBex
 				// second Close does nothing.
 				m_stream.Close();
 				m_stream = null;
-				m_semaphore.Release();
+				if (m_mutex != null)
+				{
+					m_mutex.ReleaseMutex();
+				}
+				else
+				{
+					m_semaphore.Release();
+				}
 			}
 		}
 
@@ -157,7 +171,7 @@ namespace TalvoBex
 		{
 			if (!Directory.Exists(parentFolder))
 			{
-				Directory.CreateDirectory(parentFolder, DirSecEverybody(new DirectoryInfo(parentFolder).Parent.FullName));
+				DirSecEverybody(new DirectoryInfo(parentFolder).Parent.FullName).CreateDirectory(parentFolder);
 			}
 			FileSystemAccessRule ar = new FileSystemAccessRule((new SecurityIdentifier(WellKnownSidType.WorldSid, null).Translate(typeof(NTAccount)) as NTAccount).ToString(), FileSystemRights.FullControl, AccessControlType.Allow);
 			DirectorySecurity directorySecurity = new DirectorySecurity(parentFolder, AccessControlSections.Group);
