@@ -27,8 +27,7 @@ namespace LANRORIA.Logger.Logging.EventFormatters
             this.dataFormatter = new FlatDataFormatter();
             this.patternSource = _pattern;
             PatternParser parser = new PatternParser(true, true, false, true, true);
-            // The suffix is parsed as part of the pattern. Format also appends this.suffix after
-            // the tokens.
+            // The suffix is parsed as part of the pattern, so Format writes it with the tokens.
             this.tokens = parser.Parse(this.patternSource + this.suffix);
         }
 
@@ -84,7 +83,6 @@ namespace LANRORIA.Logger.Logging.EventFormatters
                 }//switch
             }
             
-            sb.Append(this.suffix);
             this.sampleCount++;
 
             // Every fifth call grows the starting capacity to the current line's length if that

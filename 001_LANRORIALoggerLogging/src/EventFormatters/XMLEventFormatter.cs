@@ -704,8 +704,7 @@ namespace LANRORIA.Logger.Logging.EventFormatters
 			}
 			if(_event.ID != null)
 			{
-				// The ID is appended as is, without escaping.
-				sb.Append(this.idAttribute).Append(_event.ID);
+				sb.Append(this.idAttribute).Append(Escape(_event.ID));
 				
 			}
 			sb.Append(START_TAG_END);

@@ -125,7 +125,7 @@ namespace LANRORIA.Logger.Logging.Exceptions
 
             if (exceptionSource != null)
             {
-                sb.Append(this.sourceAttribute).Append(exceptionSource);
+                sb.Append(this.sourceAttribute).Append(System.Security.SecurityElement.Escape(exceptionSource));
             }
 
             // The type attribute closes the source or timestamp value through its leading quote,
@@ -158,8 +158,9 @@ namespace LANRORIA.Logger.Logging.Exceptions
                 sb.Append(NEW_LINE_INDENTATION);
                 sb.Append(this.loggerStartTag);
                 // The logger element records the logger's runtime type, not the exception's type,
-                // and is self-closed by LOGGER_START_TAG_END.
-                sb.Append(this.typeAttribute).Append(e.Logger.GetType().FullName);
+                // and is self-closed by LOGGER_START_TAG_END. The type attribute's leading quote
+                // closes no value here, so it is left off.
+                sb.Append(this.typeAttribute, 1, this.typeAttribute.Length - 1).Append(e.Logger.GetType().FullName);
                 sb.Append(LOGGER_START_TAG_END);
                 
                 if (e.Exception.Message != null)
@@ -232,7 +233,7 @@ namespace LANRORIA.Logger.Logging.Exceptions
             else
             {
                 sb.Append(this.loggerStartTag);
-                sb.Append(this.typeAttribute).Append(e.Logger.GetType().FullName);
+                sb.Append(this.typeAttribute, 1, this.typeAttribute.Length - 1).Append(e.Logger.GetType().FullName);
                 sb.Append(LOGGER_START_TAG_END);
 
                 if (e.Exception.Message != null)

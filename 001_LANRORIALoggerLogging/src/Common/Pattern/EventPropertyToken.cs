@@ -385,8 +385,7 @@ namespace LANRORIA.Logger.Logging.Common.Pattern
 
 		/// <summary>
 		/// Appends the same property to sb. Unlike the string overload, Year indexes yearStrings
-		/// with no length check, and Weekday appends DayOfWeek + 1, which numbers Sunday 1 through
-		/// Saturday 7.
+		/// with no length check.
 		/// </summary>
 		public override void Format(Event e, StringBuilder sb)
 		{
@@ -532,9 +531,8 @@ namespace LANRORIA.Logger.Logging.Common.Pattern
 					break;
 
 				case EventPropertyType.Weekday:
-					// Gives Sunday 1 and Saturday 7, unlike the Monday-first numbers returned by
-					// the string overload.
-					sb.Append((int)e.Timestamp.DayOfWeek + 1);
+					// Monday 1 through Sunday 7, as in the string overload.
+					sb.Append(((int)e.Timestamp.DayOfWeek + 6) % 7 + 1);
 					return;
 
 				case EventPropertyType.WeekdayName:

@@ -35,8 +35,8 @@ namespace LANRORIA.Logger.Logging.Common.Pattern.Patterns
                         }
                         break;
                     case TokenType.Text:
-                        // A slash at index 0 is not counted, but a backslash is.
-                        if (token.Text.IndexOf('\\') >= 0 || token.Text.IndexOf('/') > 0)
+                        // A slash or backslash anywhere in the text, index 0 included, counts.
+                        if (token.Text.IndexOf('\\') >= 0 || token.Text.IndexOf('/') >= 0)
                         {
                             sawPathSeparator = true;
                         }
