@@ -18,14 +18,14 @@ public static class JsonSerializerHelper
     }
 
     /// <summary>
-    /// The string is turned back into bytes with the given encoding before it is read, so that
-    /// encoding has to be one the JSON reader accepts, such as UTF-8.
+    /// The string is turned back into bytes with the given encoding (UTF-8 when none is given)
+    /// before it is read, so that encoding has to be one the JSON reader accepts.
     /// </summary>
-    public static TObj JsonDeserialize<TObj>(this string json, Encoding encoding)
+    public static TObj JsonDeserialize<TObj>(this string json, Encoding encoding = null)
 
     {
 
-        using (MemoryStream ms = new MemoryStream(encoding.GetBytes(json)))
+        using (MemoryStream ms = new MemoryStream((encoding ?? Encoding.UTF8).GetBytes(json)))
         {
 
             DataContractJsonSerializer dcjs = new DataContractJsonSerializer(typeof(TObj));

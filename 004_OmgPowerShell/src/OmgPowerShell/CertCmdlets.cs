@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Management.Automation;
-using omg = OmgCmdletsBase.OMGProxy;
 using TalvoBex;
 using System.Text;
 using System.Text.RegularExpressions;

@@ -56,24 +56,21 @@ namespace OmgPowerShell
         }
 
         /// <summary>
-        /// Returns an XmlNode when structured output parses with an /omgsysteminfo root. It returns
-        /// the raw lines when the XML does not parse or the raw form is asked for, and null for
-        /// empty output or a parsed document without that root.
+        /// Returns the root XmlNode when structured output parses. It returns the raw lines when the
+        /// XML does not parse or the raw form is asked for, and null for empty output.
         /// </summary>
         public object Run(string command)
         {
             if (!this.RawOutput)
             {
-                command += " --xml";
-                
-                System.Collections.Generic.List<string> ret = omg.DoCmd(command);
+                command += " --xml ";
 
-                // The filter is added only after the command has already run, so it has no effect
-                // when RawOutput is false.
                 if (!string.IsNullOrEmpty(this.LuaFilter))
                 {
                     command += this.LuaFilter;
                 }
+
+                System.Collections.Generic.List<string> ret = omg.DoCmd(command);
 
                 try
                 {
@@ -83,9 +80,9 @@ namespace OmgPowerShell
                         {
                             System.Xml.XmlDocument xret = new System.Xml.XmlDocument();
                             xret.LoadXml(string.Join("", ret.ToArray()));
-                            // Only an /omgsysteminfo root is taken, so other reports whose XML has
-                            // a different root fall through to null.
-                            System.Xml.XmlNode node = xret.SelectSingleNode("/omgsysteminfo");
+                            // The root element is taken whatever its name, so each report
+                            // (omgsysteminfo, omgproductinfo, ...) is returned.
+                            System.Xml.XmlNode node = xret.DocumentElement;
                             if (node != null)
                             {
                                 return node;
@@ -152,7 +149,7 @@ namespace OmgPowerShell
     // CMDLETS
     //
 
-    [Cmdlet(VerbsCommon.Invoke, "OmCommand")]
+    [Cmdlet(VerbsLifecycle.Invoke, "OmCommand")]
     public class InvokeOmCommand : OmgGetCmdlet
     {
         private string _Command;
@@ -424,13 +421,23 @@ namespace OmgPowerShell
                     }
                 }
 
+                // A one-line OpenSSH key reads "type key comment": only the key is kept. The key
+                // type is the first length-prefixed string inside the key itself.
+                string[] keyparts = publickey.Split(' ');
+                if (keyparts.Length > 1)
+                {
+                    publickey = keyparts[1];
+                }
+                byte[] keyblob = Convert.FromBase64String(publickey);
+                string keytype = System.Text.Encoding.ASCII.GetString(keyblob, 4, (keyblob[0] << 24) | (keyblob[1] << 16) | (keyblob[2] << 8) | keyblob[3]);
+
                 // The current authorized_keys is downloaded first, so the upload appends to it
                 // rather than replacing it.
                 if (omg.ScpDownloadFile(".ssh/", "authorized_keys", rawkeyfile, false))
                 {
                     // The leading newline keeps the new entry off the last line of the existing
-                    // file. Every key is written with the type ssh-rsa.
-                    File.AppendAllText(rawkeyfile, "\nssh-rsa " + publickey + " OmgPowerShellCmdlets\n");
+                    // file.
+                    File.AppendAllText(rawkeyfile, "\n" + keytype + " " + publickey + " OmgPowerShellCmdlets\n");
                     if (omg.ScpUploadFile(".ssh/", "authorized_keys", rawkeyfile))
                     {
                         WriteObject("Success");
@@ -443,7 +450,7 @@ namespace OmgPowerShell
                 else
                 {
                     // When the download fails, the uploaded file holds only this one key.
-                    File.AppendAllText(rawkeyfile, "ssh-rsa " + publickey + " OmgPowerShellCmdlets\n");
+                    File.AppendAllText(rawkeyfile, keytype + " " + publickey + " OmgPowerShellCmdlets\n");
                     if (omg.ScpUploadFile(".ssh/", "authorized_keys", rawkeyfile))
                     {
                         WriteObject("Success");
@@ -505,8 +512,6 @@ namespace OmgPowerShell
             object ret = null;
             try
             {
-                // When RawOutput is false this result is always null, because its XML root is not
-                // /omgsysteminfo.
                 ret = this.Run("omgproductinfo --all");
                 if (ret is System.Xml.XmlNode)
                 {
@@ -622,8 +627,6 @@ namespace OmgPowerShell
             object ret = null;
             try
             {
-                // When RawOutput is false this result is always null, because its XML root is not
-                // /omgsysteminfo.
                 ret = this.Run("omgnetworkinfo");
                 if (ret is System.Xml.XmlNode)
                 {

@@ -1,6 +1,5 @@
 using System;
 using System.Management.Automation;
-using omg = OmgCmdletsBase.OMGProxy;
 using ZendaBex;
 using TalvoBex;
 using foam_cswrapper;

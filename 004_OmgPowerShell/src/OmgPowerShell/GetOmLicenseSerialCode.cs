@@ -46,7 +46,7 @@ namespace OmgPowerShell
             WriteObject(retval);
         }
         else
-          WriteObject(result.ToArray());
+          WriteObject(null);
       }
       catch (Exception)
       {

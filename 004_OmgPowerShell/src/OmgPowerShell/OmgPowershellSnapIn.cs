@@ -1,4 +1,3 @@
-using System.Configuration.Install;
 
 using System.IO.Ports;
 using System.Management.Automation;

@@ -1,5 +1,4 @@
 using foam_cswrapper;
-using BelraVel.Utils;
 using ZendaBex;
 using TalvoBex;
 using System;

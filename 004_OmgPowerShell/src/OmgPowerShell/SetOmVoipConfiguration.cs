@@ -250,7 +250,7 @@ namespace OmgPowerShell
 			        Cfg2Lua conv = new Cfg2Lua();
 			        // config.lua is built from the same in-memory unit and swapped in with the
 			        // same tmp/bak sequence, so both files hold the same settings.
-			        conv.SaveFoamAsLua(boxUnit);			 
+			        conv.SaveFoamAsLua(boxUnit, 0);			 
 			        Byte[] byteArray = conv.luaBytes();
 			        // write config.lua back
                     omg.ScpWriteBinFile("/data/", "config.lua.tmp", byteArray);
