@@ -29,6 +29,7 @@ namespace OmgPowerShell
 
     protected override void ProcessRecord( )
     {
+      ZendaBex.Omg.BroadcastAddress = GetVariableValue("OmgBroadcastAddress", ZendaBex.Omg.DefaultBroadcastAddress) as string;
 
       // A shared UDP client left over from an earlier call would hold the endpoint, so it is
       // closed before rebinding.

@@ -132,6 +132,7 @@ namespace OmgPowerShell
         {
             base.BeginProcessing();
             WriteDebug("Identity:" + Identity);
+            Omg.BroadcastAddress = GetVariableValue("OmgBroadcastAddress", Omg.DefaultBroadcastAddress) as string;
 
             if (Omg.g_omg != null)
             {
