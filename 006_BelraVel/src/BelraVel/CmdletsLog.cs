@@ -165,7 +165,7 @@ namespace BelraVel
         {
             FileLogger log = LogHelper.OpenLog(Path, File);
 
-            log.Log(LogLevel, Message);
+            log.Log(m_LogLevel, Message);
             log.Close();
         }
     }

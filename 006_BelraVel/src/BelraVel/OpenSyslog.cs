@@ -53,9 +53,10 @@ namespace BelraVel
 							Thread.Sleep(50);
 						}
                     }
-                    break;
+                    return;
                 }
             }
+            WriteObject(message);
         }
     }
 

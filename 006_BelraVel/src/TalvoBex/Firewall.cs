@@ -7,7 +7,7 @@ namespace TalvoBex
     internal class Firewall : IDisposable
     {
         private string group = "";
-        private NetFwTypeLib.INetFwPolicy2 policy = (NetFwTypeLib.INetFwPolicy2)Activator.CreateInstance(Type.GetTypeFromProgID("HNetCfg.FwPolicy2"));
+        private NetFwTypeLib.INetFwPolicy2 policy = (NetFwTypeLib.INetFwPolicy2)Activator.CreateInstance(Type.GetTypeFromProgID("HNetCfg.FwPolicy2") ?? Type.GetType("HNetCfg.FwPolicy2"));
         /// <summary>
         /// HRESULT that FindFWRule treats as "firewall service not started"; it gives null instead
         /// of throwing.
@@ -33,7 +33,7 @@ namespace TalvoBex
             }
             catch (FileNotFoundException)
             {
-                NetFwTypeLib.INetFwRule firewallRule = (NetFwTypeLib.INetFwRule)Activator.CreateInstance(Type.GetTypeFromProgID("HNetCfg.FWRule"));
+                NetFwTypeLib.INetFwRule firewallRule = (NetFwTypeLib.INetFwRule)Activator.CreateInstance(Type.GetTypeFromProgID("HNetCfg.FWRule") ?? Type.GetType("HNetCfg.FWRule"));
                 firewallRule.Name = name;
                 // The rule is keyed on the port alone, not on a program.
                 firewallRule.ApplicationName = null;
@@ -62,7 +62,7 @@ namespace TalvoBex
             catch (FileNotFoundException)
             {
                 // Unlike port rules, LocalPorts is left unset; the rule lets appName through.
-                NetFwTypeLib.INetFwRule firewallRule = (NetFwTypeLib.INetFwRule)Activator.CreateInstance(Type.GetTypeFromProgID("HNetCfg.FWRule"));
+                NetFwTypeLib.INetFwRule firewallRule = (NetFwTypeLib.INetFwRule)Activator.CreateInstance(Type.GetTypeFromProgID("HNetCfg.FWRule") ?? Type.GetType("HNetCfg.FWRule"));
                 firewallRule.Name = fwRuleName;
                 firewallRule.ApplicationName = appName;
                 firewallRule.Action = NetFwTypeLib.NET_FW_ACTION_.NET_FW_ACTION_ALLOW;
