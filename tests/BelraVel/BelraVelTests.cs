@@ -17,7 +17,7 @@ namespace Tests.BelraVel
 		// Setting of the Service Control Manager stand-in: the installed services.
 		private const string Services = "BRAREMEX_SERVICES";
 
-		// Output of the script as strings, then its verbose messages; an error fails the test.
+		// Output of the script as strings, then its errors, then its verbose messages.
 		private static List<string> Run(string script, params object[] args)
 		{
 			InitialSessionState iss = InitialSessionState.CreateDefault2();
@@ -30,10 +30,7 @@ namespace Tests.BelraVel
 					ps.AddArgument(arg);
 				}
 				List<string> lines = ps.Invoke().Select(o => o.ToString()).ToList();
-				if (ps.Streams.Error.Count > 0)
-				{
-					throw ps.Streams.Error[0].Exception;
-				}
+				lines.AddRange(ps.Streams.Error.Select(e => "ERROR: " + e.Exception.Message));
 				lines.AddRange(ps.Streams.Verbose.Select(v => "VERBOSE: " + v.Message));
 				return lines;
 			}
@@ -55,6 +52,36 @@ namespace Tests.BelraVel
 			List<string> names = Run("Get-OmTimeZoneNames | ForEach-Object { $_ }");
 			Assert.Equal(global::TalvoBex.timezoneinfo.getLinuxTimeZoneNames(), names);
 			Assert.Contains("Europe/Berlin", names);
+		}
+
+		[Fact]
+		public void LogCmdletsWriteTheirLinesIntoTheWeekdayFile()
+		{
+			string root = Path.Combine(Path.GetTempPath(), "omlog" + Guid.NewGuid().ToString("N"));
+			string dir = Path.Combine(root, "sub");
+			try
+			{
+				List<string> lines = Run("param($d) Initialize-OmLog -Path $d -File om; Write-OmLogMessage $d om m0; "
+					+ "Write-OmLogMessage $d om m1 -LogLevel Warning; Write-OmLogMessage $d om m2 -LogLevel Loud; "
+					+ "Write-OmLogInfoMessage $d om m3; Write-OmLogWarningMessage $d om m4; Write-OmLogErrorMessage $d om m5; "
+					+ "Write-OmLogDebugMessage $d om m6; Get-OmLogCompleteFilePath $d om", dir);
+				Assert.Equal(2, lines.Count);
+				Assert.Matches(@"^om\.[1-7]\.log$", Path.GetFileName(lines[0]));
+				Assert.Equal(dir, Path.GetDirectoryName(lines[0]));
+				Assert.Contains("Unknown log level 'Loud'", lines[1]);
+				string[] log = File.ReadAllLines(lines[0]);
+				Assert.Contains("---Start !!!---", log);
+				Assert.Contains(log, l => l.EndsWith("Info: Path:'" + Path.Combine(AppContext.BaseDirectory, "BelraVel.dll") + "'"));
+				string[] messages = log.Where(l => l.Contains(": m")).Select(l => l.Substring(l.IndexOf(") ") + 2)).ToArray();
+				Assert.Equal(new[] { "Info: m0", "Warning: m1", "Info: m3", "Warning: m4", "Exception: m5", "Debug: m6" }, messages);
+			}
+			finally
+			{
+				if (Directory.Exists(root))
+				{
+					Directory.Delete(root, true);
+				}
+			}
 		}
 
 		[Fact]
