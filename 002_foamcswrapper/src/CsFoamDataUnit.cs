@@ -1627,7 +1627,7 @@ namespace foam_cswrapper
 				hName = Marshal.StringToHGlobalAnsi(arg_sName);
 				// This reads the same plain string element that setStringW writes and decodes its
 				// bytes as UTF-8 rather than ANSI.
-				arg_piErrStore = FoamArraySelectString(ref hValue, hName, arg_iIndex, m_hData);
+				arg_piErrStore = FoamArraySelectString(ref hValue, hName, arg_iIndex, m_hData, NULLDataUnit);
 				Marshal.FreeHGlobal(hName);
 			}
 			catch (Exception e)
@@ -1714,7 +1714,7 @@ namespace foam_cswrapper
 				int stringLength = 0;
 				arg_piErrStore = 0;
 				// Same gap-terminated walk as getStringArray, with each element decoded as UTF-8.
-				while ((stringLength = FoamArraySelectString(ref hValue, hName, iIndex, m_hData)) != 0)
+				while ((stringLength = FoamArraySelectString(ref hValue, hName, iIndex, m_hData, NULLDataUnit)) != 0)
 				{
 					arg_piErrStore = stringLength;
 					sValue = Utf8Ptr2String(hValue);
@@ -1791,7 +1791,7 @@ namespace foam_cswrapper
 				{
 					IntPtr hValue = IntPtr.Zero;
 					IntPtr hName = Marshal.StringToHGlobalAnsi(arg_sName);
-					stringLength = FoamArraySelectString(ref hValue, hName, i, m_hData);
+					stringLength = FoamArraySelectString(ref hValue, hName, i, m_hData, NULLDataUnit);
 					Marshal.FreeHGlobal(hName);
 					if (stringLength == 0) return arg_sDefault;
 					arg_piErrStore = stringLength;
@@ -1848,7 +1848,7 @@ namespace foam_cswrapper
 				hName = Marshal.StringToHGlobalAnsi(arg_sName);
 				// This reads the crypt element that setStringWCrypt writes and decodes its bytes
 				// as UTF-8.
-				arg_piErrStore = FoamArraySelectStringCrypt(ref hValue, hName, arg_iIndex, m_hData);
+				arg_piErrStore = FoamArraySelectStringCrypt(ref hValue, hName, arg_iIndex, m_hData, NULLDataUnit);
 				Marshal.FreeHGlobal(hName);
 			}
 			catch (Exception e)
@@ -2133,7 +2133,7 @@ namespace foam_cswrapper
               sCorrectMemberName = arg_sFuzzyMemberName.Substring(0, iTempInd) + "\0";
               if (arg_iFuzzyIndex == -1)
               {
-                arg_iFuzzyIndex = arg_sFuzzyMemberName.LastIndexOf('[') + 1;
+                arg_iFuzzyIndex = Convert.ToInt32(arg_sFuzzyMemberName.Substring(iTempInd + 1, arg_sFuzzyMemberName.Length - iTempInd - 2));
               }
             }
             else
@@ -3015,47 +3015,47 @@ namespace foam_cswrapper
               switch (iSrcType)
               {
                 case FOAM_DATA_TYPE.FoamTypeBool:
-                  setBool(sCorrectMemberName, arg_roSource.getBool(sCorrectMemberName, false, ref iErrStore, iIndex));
+                  setBool(sCorrectMemberName, arg_roSource.getBool(sCorrectMemberName, false, ref iErrStore, iIndex), iIndex);
                   break;
 
                 case FOAM_DATA_TYPE.FoamTypeChar:
-                  setChar(sCorrectMemberName, arg_roSource.getChar(sCorrectMemberName, ' ', ref iErrStore, iIndex));
+                  setChar(sCorrectMemberName, arg_roSource.getChar(sCorrectMemberName, ' ', ref iErrStore, iIndex), iIndex);
                   break;
 
                 case FOAM_DATA_TYPE.FoamTypeShort:
-                  setShort(sCorrectMemberName, arg_roSource.getShort(sCorrectMemberName, 0, ref iErrStore, iIndex));
+                  setShort(sCorrectMemberName, arg_roSource.getShort(sCorrectMemberName, 0, ref iErrStore, iIndex), iIndex);
                   break;
 
                 case FOAM_DATA_TYPE.FoamTypeUShort:
-                  setUShort(sCorrectMemberName, arg_roSource.getUShort(sCorrectMemberName, 0, ref iErrStore, iIndex));
+                  setUShort(sCorrectMemberName, arg_roSource.getUShort(sCorrectMemberName, 0, ref iErrStore, iIndex), iIndex);
                   break;
 
                 case FOAM_DATA_TYPE.FoamTypeLong:
-                  setLong(sCorrectMemberName, arg_roSource.getLong(sCorrectMemberName, 0, ref iErrStore, iIndex));
+                  setLong(sCorrectMemberName, arg_roSource.getLong(sCorrectMemberName, 0, ref iErrStore, iIndex), iIndex);
                   break;
 
                 case FOAM_DATA_TYPE.FoamTypeULong:
-                  setULong(sCorrectMemberName, arg_roSource.getULong(sCorrectMemberName, 0, ref iErrStore, iIndex));
+                  setULong(sCorrectMemberName, arg_roSource.getULong(sCorrectMemberName, 0, ref iErrStore, iIndex), iIndex);
                   break;
 
                 case FOAM_DATA_TYPE.FoamTypeLongLong:
-                  setLongLong(sCorrectMemberName, arg_roSource.getLongLong(sCorrectMemberName, 0, ref iErrStore, iIndex));
+                  setLongLong(sCorrectMemberName, arg_roSource.getLongLong(sCorrectMemberName, 0, ref iErrStore, iIndex), iIndex);
                   break;
 
                 case FOAM_DATA_TYPE.FoamTypeULongLong:
-                  setULongLong(sCorrectMemberName, arg_roSource.getULongLong(sCorrectMemberName, 0, ref iErrStore, iIndex));
+                  setULongLong(sCorrectMemberName, arg_roSource.getULongLong(sCorrectMemberName, 0, ref iErrStore, iIndex), iIndex);
                   break;
 
                 case FOAM_DATA_TYPE.FoamTypeFloat:
-                  setFloat(sCorrectMemberName, arg_roSource.getFloat(sCorrectMemberName, 0, ref iErrStore, iIndex));
+                  setFloat(sCorrectMemberName, arg_roSource.getFloat(sCorrectMemberName, 0, ref iErrStore, iIndex), iIndex);
                   break;
 
                 case FOAM_DATA_TYPE.FoamTypeDouble:
-                  setDouble(sCorrectMemberName, arg_roSource.getDouble(sCorrectMemberName, 0, ref iErrStore, iIndex));
+                  setDouble(sCorrectMemberName, arg_roSource.getDouble(sCorrectMemberName, 0, ref iErrStore, iIndex), iIndex);
                   break;
 
                 case FOAM_DATA_TYPE.FoamTypeString:
-                  setString(sCorrectMemberName, arg_roSource.getString(sCorrectMemberName, null, ref iErrStore, iIndex));
+                  setString(sCorrectMemberName, arg_roSource.getString(sCorrectMemberName, null, ref iErrStore, iIndex), iIndex);
                   break;
 
                 case FOAM_DATA_TYPE.FoamTypeStruct:
@@ -3107,8 +3107,8 @@ namespace foam_cswrapper
 			bool ret = false;
       if (arg_sFileName != null && arg_sFileName.Length > 0)
 			{
-				// A missing file returns false before any connection is opened.
-				if (!System.IO.File.Exists(arg_sFileName)) return false;
+				// A missing file returns false before any connection is opened and leaves no unit.
+				if (!System.IO.File.Exists(arg_sFileName)) { resetObject(); return false; }
 
 				CsFoamConnection oConnection = new CsFoamConnection("file/" + arg_sFileName);
 				if (oConnection.IsOk())

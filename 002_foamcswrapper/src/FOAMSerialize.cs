@@ -285,13 +285,13 @@ namespace foam_cswrapper
         }
 
         /// <summary>
-        /// Reads the fixed file foamser.xml as UTF-16; this is not the file Write() produces. The
+        /// Reads the fixed file foamserialize.xml as UTF-16, the file Write() produces. The
         /// result is a new instance and this object is left unchanged.
         /// </summary>
         public FOAMSerializer Read()
         {
             
-            StreamReader strmRead = new StreamReader("foamser.xml", Encoding.Unicode);
+            StreamReader strmRead = new StreamReader("foamserialize.xml", Encoding.Unicode);
             FOAMSerializer ser = ReadFromStream(strmRead);
             // The reader is not closed if deserialization throws.
             strmRead.Close();
@@ -314,7 +314,7 @@ namespace foam_cswrapper
 
         public void Write()
         {
-            // Default output file; note Read() loads a different name.
+            // Default output file, the one Read() loads.
             Write("foamserialize.xml");
         }
 

@@ -3,7 +3,7 @@ namespace foam_cswrapper
     /// <summary>
     /// Members take implicit values counting up from zero, so the order is part of the contract
     /// with the native library. Inserting or reordering a member shifts every later value.
-    /// FoamTypeMax stays last so it can serve as an upper bound for valid item types.
+    /// FoamTypeMax keeps the highest value so it can serve as an upper bound for valid item types.
     /// </summary>
     public enum FOAM_DATA_TYPE
     {
@@ -11,6 +11,10 @@ namespace foam_cswrapper
         /// invalid data inside
         /// </summary>
         FoamTypeInvalid,
+        /// <summary>
+        /// end of a walk (no further member); the same value as FoamTypeInvalid
+        /// </summary>
+        FoamTypeEmptyTerminatorSlash0 = 0,
         /// <summary>
         /// data is boolean
         /// </summary>
@@ -86,6 +90,25 @@ namespace foam_cswrapper
         /// <summary>
         /// invalid data item types
         /// </summary>
-        FoamTypeMax
+        FoamTypeMax,
+        // aliases with the names of the native headers; explicit values, so nothing above moves
+        FD_NOT_DEFINED = FoamTypeInvalid,
+        FD_BOOL = FoamTypeBool,
+        FD_CHAR = FoamTypeChar,
+        FD_UCHAR = FoamTypeUChar,
+        FD_SHORT = FoamTypeShort,
+        FD_USHORT = FoamTypeUShort,
+        FD_LONG = FoamTypeLong,
+        FD_ULONG = FoamTypeULong,
+        FD_LONGLONG = FoamTypeLongLong,
+        FD_ULONGLONG = FoamTypeULongLong,
+        FD_FLOAT = FoamTypeFloat,
+        FD_DOUBLE = FoamTypeDouble,
+        FD_STRING = FoamTypeString,
+        FD_FILE = FoamTypeFile,
+        FD_FOAM_UNIT = FoamTypeStruct,
+        FD_FOAM_UNIT_ARRAY = FoamTypeDataUnit,
+        FD_BIN = FoamTypeBin,
+        FD_SCRIPT = FoamTypeStringCrypt
     };
 }

@@ -36,18 +36,16 @@ namespace foam_cswrapper
             // null never reaches the base class with a null value.
             if (value is FOAMSerializer && value != null)
             {
-                CsFoamDataUnit oData = new CsFoamDataUnit();
+                CsFoamDataUnit oData = new CsFoamDataUnit(true);
                 EnumFoamSer(value as FOAMSerializer, ref oData);
                 return oData;
             }
             else if (value is CsFoamDataUnit && value != null)
             {
-                // The value here is a CsFoamDataUnit, so "value as FOAMSerializer" yields null.
-                // EnumFoamSer then throws on its Data, catches the exception, reports it, and a
-                // new empty unit is returned.
-                CsFoamDataUnit oData = new CsFoamDataUnit();
-                EnumFoamSer(value as FOAMSerializer, ref oData);
-                return oData;
+                // A data unit is walked into a new serializer, as in ConvertTo.
+                FOAMSerializer oFoamSer = new FOAMSerializer();
+                EnumFoamDataUnit(value as CsFoamDataUnit, ref oFoamSer);
+                return oFoamSer;
             }
             else if (value is string && value != null)
             {
@@ -65,7 +63,7 @@ namespace foam_cswrapper
             // its own name, type and index.
             if (destinationType == typeof(CsFoamDataUnit) && value != null && value is FOAMSerializer)
             {
-                CsFoamDataUnit oData = new CsFoamDataUnit();
+                CsFoamDataUnit oData = new CsFoamDataUnit(true);
                 EnumFoamSer(value as FOAMSerializer, ref oData);
                 return oData;
             }           
@@ -272,9 +270,8 @@ namespace foam_cswrapper
 
                             break;
                         case FOAM_DATA_TYPE.FoamTypeStruct:
-                        // A nested unit is stored as the inner serializer's Data list, and not as
-                        // a FOAMSerializer. EnumSerFoamDataArray casts the value with "as
-                        // FOAMSerializer", which then gives null.
+                        // A nested unit is stored as the inner FOAMSerializer, which
+                        // EnumSerFoamDataArray reads back "as FOAMSerializer".
                         case FOAM_DATA_TYPE.FoamTypeDataUnit:
                             {
                                 if (arg_oData.getSubUnit(sName, iIndex, ref oData))
@@ -282,7 +279,7 @@ namespace foam_cswrapper
                                     FOAMSerializer oFoamSerSub = new FOAMSerializer();
 
                                     EnumFoamDataUnit(oData, ref oFoamSerSub);
-                                    arg_oFoamSerData.Value = oFoamSerSub.Data;
+                                    arg_oFoamSerData.Value = oFoamSerSub;
                                 }
                                 break;
                             }
@@ -567,24 +564,22 @@ namespace foam_cswrapper
                 if (!arg_oData.isData())
                     return;
 
-                // SelectSingleNode returns the child element, whose Value is null. This means the
-                // name and value are null and Convert.ToInt32(null) gives 0, so an element with
-                // child nodes usually lands as type 0 and index 0.
+                // An item is an element with the children the serializer writes (Name, DataType,
+                // Value, Index); any other element lands as type 0 and sets nothing.
                 node = arg_xnXmlElem.SelectSingleNode("Name");
-                string sName = node != null ? node.Value : string.Empty;
+                string sName = node != null ? node.InnerText : string.Empty;
 
-                node = arg_xnXmlElem.SelectSingleNode("Type");
-                int eType = node != null ? Convert.ToInt32(node.Value) : 0;
+                node = arg_xnXmlElem.SelectSingleNode("DataType");
+                int eType = node != null ? (int)new SerFoamData().DeserializeDataType(node.InnerText) : 0;
 
                 node = arg_xnXmlElem.SelectSingleNode("Value");
-                string sValue = node != null ? node.Value : string.Empty;
+                string sValue = node != null ? node.InnerText : string.Empty;
 
                 node = arg_xnXmlElem.SelectSingleNode("Index");
-                int nIndex = node != null ? Convert.ToInt32(node.Value) : 0;
+                int nIndex = node != null ? Convert.ToInt32(node.InnerText) : 0;
 
-                // The number 14 is compared against the raw parsed integer and not against the
-                // enum, so it must stay equal to FoamTypeDataUnit's numeric value.
-                if (eType == 14) // FoamTypeDataUnit
+                // "STRUCT" reads back as FoamTypeDataUnit.
+                if (eType == (int)FOAM_DATA_TYPE.FoamTypeDataUnit)
                 {
                     CsFoamDataUnit oSubData = new CsFoamDataUnit(true);
                     ParseXML2SubUnit(arg_xdXmlDoc, arg_xnXmlElem.FirstChild as XmlElement, ref oSubData);
@@ -615,7 +610,7 @@ namespace foam_cswrapper
         }
 
         /// <summary>
-        /// Only elements named "anyType" with xsi:type "FoamData" become data. Their children are
+        /// Only "SerFoamData" elements, as the serializer writes them, become data. Their children are
         /// still walked as plain items. Every element visited is marked handled.
         /// </summary>
         private void ParseXML2Data(XmlDocument arg_xdXmlDoc, XmlElement arg_xnXmlElem, ref CsFoamDataUnit arg_oData)
@@ -639,7 +634,7 @@ namespace foam_cswrapper
                 string sType = node != null ? node.Value : "";
                 string sValue = arg_xnXmlElem.Value;
 
-                if (sName == "anyType" && sType == "FoamData")
+                if (sName == "SerFoamData")
                 {
                     if (arg_oData == null)
                         arg_oData = new CsFoamDataUnit(true);
@@ -648,18 +643,18 @@ namespace foam_cswrapper
                         return;
 
                     node = arg_xnXmlElem.SelectSingleNode("Name");
-                    string sDataName = node != null ? node.Value : string.Empty;
+                    string sDataName = node != null ? node.InnerText : string.Empty;
 
-                    node = arg_xnXmlElem.SelectSingleNode("Type");
-                    int iDataType = node != null ? Convert.ToInt32(node.Value) : 0;
+                    node = arg_xnXmlElem.SelectSingleNode("DataType");
+                    int iDataType = node != null ? (int)new SerFoamData().DeserializeDataType(node.InnerText) : 0;
 
                     node = arg_xnXmlElem.SelectSingleNode("Value");
-                    string sDataValue = node != null ? node.Value : string.Empty;
+                    string sDataValue = node != null ? node.InnerText : string.Empty;
 
                     node = arg_xnXmlElem.SelectSingleNode("Index");
-                    int iDataIndex = node != null ? Convert.ToInt32(node.Value) : 0;
+                    int iDataIndex = node != null ? Convert.ToInt32(node.InnerText) : 0;
 
-                    if (iDataType == 14) // FoamTypeDataUnit
+                    if (iDataType == (int)FOAM_DATA_TYPE.FoamTypeDataUnit)
                     {
                         CsFoamDataUnit oSubData = new CsFoamDataUnit(true);
                         ParseXML2SubUnit(arg_xdXmlDoc, arg_xnXmlElem.FirstChild as XmlElement, ref oSubData);
@@ -694,14 +689,14 @@ namespace foam_cswrapper
         {
             if (arg_xnXmlElem != null)
             {
-                XmlNode node = arg_xnXmlElem.Attributes.GetNamedItem("Type");
-                string sType = node != null ? node.Value : "";
+                XmlNode node = arg_xnXmlElem.SelectSingleNode("ConnType");
+                string sType = node != null ? node.InnerText : "";
 
-                node = arg_xnXmlElem.Attributes.GetNamedItem("Port");
-                string sPort = node != null ? node.Value : "";
+                node = arg_xnXmlElem.SelectSingleNode("Port");
+                string sPort = node != null ? node.InnerText : "";
 
-                node = arg_xnXmlElem.Attributes.GetNamedItem("Server");
-                string sServer = node != null ? node.Value : "";
+                node = arg_xnXmlElem.SelectSingleNode("Server");
+                string sServer = node != null ? node.InnerText : "";
 
                 arg_sDestination  = sType;
                 arg_sDestination += sPort;
@@ -712,7 +707,7 @@ namespace foam_cswrapper
         }
 
         /// <summary>
-        /// Only the root and its siblings are looked at. "Connection" sets the destination and
+        /// Only the children of the root are looked at. "Connection" sets the destination and
         /// "Data" feeds its first child to ParseXML2Data. A later Connection overwrites an earlier
         /// one.
         /// </summary>
@@ -743,9 +738,9 @@ namespace foam_cswrapper
         {
             CsFoamConnection oHdl = new CsFoamConnection(arg_sDestination);
 
-            if (oHdl.isOk())
+            if (oHdl.IsOk())
             {
-                if (oHdl.isOk() && arg_oData.isData())
+                if (oHdl.IsOk() && arg_oData.isData())
                 {
                     oHdl.sendData(ref arg_oData);
 
@@ -775,7 +770,7 @@ namespace foam_cswrapper
             CsFoamDataUnit oData = new CsFoamDataUnit(true);
             string sDestination = null;
 
-            ParseXML(oDoc, oRoot, ref sDestination, ref oData);
+            ParseXML(oDoc, oRoot.FirstChild as XmlElement, ref sDestination, ref oData);
 
             // The non-short-circuit & evaluates both sides, which has no side effects here.
             if (!string.IsNullOrEmpty(sDestination) & arg_bSendDataUnitToConnection)
