@@ -98,8 +98,11 @@ namespace ZendaBex
                     g_udpClient.EnableBroadcast = true;
                 }
                 m_udp = g_udpClient;
+                // A serial number like "40123" would parse as an address too: only a dotted or
+                // IPv6 address counts.
                 IPAddress address;
-                if (!IPAddress.TryParse(identity, out address))
+                if (identity == null || !(identity.Split('.').Length == 4 || identity.Contains(':')) ||
+                    !IPAddress.TryParse(identity, out address))
                 {
                     address = IPAddress.Parse(BroadcastAddress);
                 }
@@ -403,7 +406,7 @@ namespace ZendaBex
         {
             using (RequestSocket socket = new RequestSocket())
             {
-                socket.Options.CurveServerKey = NetMQCertificate.Z85Decode(ZmqOmgPublicKey);
+                socket.Options.CurveServerCertificate = NetMQCertificate.FromPublicKey(ZmqOmgPublicKey);
                 socket.Options.CurveCertificate = new NetMQCertificate(ZmqUserPrivateKey, ZmqUserPublicKey);
                 socket.Options.Linger = TimeSpan.Zero;
                 socket.Connect(string.Format("tcp://{0}:{1}", OmgIpAddress, ZmqPort));
