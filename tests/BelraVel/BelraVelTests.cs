@@ -18,7 +18,7 @@ namespace Tests.BelraVel
 		private const string Services = "BRAREMEX_SERVICES";
 
 		// Output of the script as strings, then its errors, then its verbose messages.
-		private static List<string> Run(string script, params object[] args)
+		internal static List<string> Run(string script, params object[] args)
 		{
 			InitialSessionState iss = InitialSessionState.CreateDefault2();
 			iss.ImportPSModule(new[] { Path.Combine(AppContext.BaseDirectory, "BrareMex.psd1") });
