@@ -349,7 +349,14 @@ namespace ZendaBex
             if (output == null)
             {
                 // No prompt came back (e.g. the box went down): what arrived is the answer.
-                output = m_shell.Read() + "\n";
+                try
+                {
+                    output = m_shell.Read() + "\n";
+                }
+                catch (Exception)
+                {
+                    output = "\n";
+                }
                 CloseSsh();
             }
             output = Regex.Replace(output, @"\x1b\[[0-9;?]*[A-Za-z]|\r", "");
@@ -684,18 +691,18 @@ namespace ZendaBex
             }
         }
 
-        public string ScpReadTextFile(string dir, string file, bool throwOnError)
+        /// <summary>
+        /// The file's text (trimmed when trim is set), or null when it cannot be read.
+        /// </summary>
+        public string ScpReadTextFile(string dir, string file, bool trim)
         {
             try
             {
-                return Sftp().ReadAllText(RemotePath(dir, file));
+                string text = Sftp().ReadAllText(RemotePath(dir, file));
+                return trim ? text.Trim() : text;
             }
             catch (Exception)
             {
-                if (throwOnError)
-                {
-                    throw;
-                }
                 return null;
             }
         }
