@@ -153,11 +153,10 @@ namespace OmgPowerShell
                 string strDateTime = rexDateTime.Match(row).Groups[1].Value + rexDateTime.Match(row).Groups[3].Value;
                 CultureInfo enCulture = new CultureInfo("en-US");
                 DateTime tmpDateTime;
-                // "hh" is a 12-hour field, so hours 13 to 23 fail this pattern and fall through to
-                // TryParse.
-                if (!DateTime.TryParseExact(strDateTime,"yyyy/MM/dd hh:mm:ss",enCulture, DateTimeStyles.None, out tmpDateTime))
+                // The box's clock is 24-hour ("HH").
+                if (!DateTime.TryParseExact(strDateTime,"yyyy/MM/dd HH:mm:ss",enCulture, DateTimeStyles.None, out tmpDateTime))
                 {
-                    if (!DateTime.TryParseExact(strDateTime,"MMM d hh:mm:ss yyyy",enCulture, DateTimeStyles.None, out tmpDateTime))
+                    if (!DateTime.TryParseExact(strDateTime,"MMM d HH:mm:ss yyyy",enCulture, DateTimeStyles.None, out tmpDateTime))
                     {
                         if (!DateTime.TryParse(strDateTime, out tmpDateTime))
                         {

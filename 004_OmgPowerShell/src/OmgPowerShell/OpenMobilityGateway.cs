@@ -201,9 +201,9 @@ namespace OmgPowerShell
                             } else {
                                 dc.setBool("CfgValid", false, 0);
                             }
-                            // BChannelNum and the UseChannels* counts are taken from _Pri1Channels
-                            // for both PRI interfaces, while BChannelMap follows useCh.
-                            dc.setUShort("BChannelNum", (ushort)_Pri1Channels, 0);
+                            // BChannelNum, the UseChannels* counts and BChannelMap follow useCh; not
+                            // given (-1) counts as no channels.
+                            dc.setUShort("BChannelNum", (ushort)Math.Max(useCh, 0), 0);
                             StringBuilder mapping = new StringBuilder();
                             // The map always has 30 positions, one per possible B-channel. For
                             // example, useCh 23 gives 23 "1"s followed by 7 "0"s. If useCh is -1
@@ -213,9 +213,9 @@ namespace OmgPowerShell
                             }
                             dc.setString("BChannelMap", mapping.ToString(), 0);
                             dc.setLong("Protocol", 2, 0);
-                            dc.setUShort("UseChannels", (ushort)_Pri1Channels, 0);
-                            dc.setUShort("UseChannelsRX", (ushort)_Pri1Channels, 0);
-                            dc.setUShort("UseChannelsTX", (ushort)_Pri1Channels, 0);
+                            dc.setUShort("UseChannels", (ushort)Math.Max(useCh, 0), 0);
+                            dc.setUShort("UseChannelsRX", (ushort)Math.Max(useCh, 0), 0);
+                            dc.setUShort("UseChannelsTX", (ushort)Math.Max(useCh, 0), 0);
 
                         }
                     }

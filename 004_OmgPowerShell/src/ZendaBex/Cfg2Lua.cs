@@ -40,6 +40,7 @@ namespace ZendaBex
         {
             // The text is encoded with Windows code page 1250, not UTF-8; characters outside that
             // code page come out as a fallback character.
+            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
             return Encoding.GetEncoding(1250).GetBytes(luaStringBuilder.ToString());
         }
 
@@ -189,10 +190,8 @@ namespace ZendaBex
                         {
                             if (numMembers == 1)
                             {
-                                // The char is narrowed to a byte and written as its decimal value
-                                // in quotes: 'A' becomes uchar_x = "65". Characters above 255 keep
-                                // only their low byte.
-                                uData =(byte) hData.getChar(subname, ' ' ,ref iRes);
+                                // Written as its decimal value in quotes: 65 becomes uchar_x = "65".
+                                uData = hData.getUChar(subname, 0, ref iRes);
                                 Flush("uchar_{0} = \"{1}\"", subname, uData);
                             }
                             else
@@ -209,7 +208,7 @@ namespace ZendaBex
                                     for (i = 0; i <= iLevel; i++)
                                         Flush("\t");
 
-                                    uData = (byte)hData.getChar(subname, ' ', ref iRes, j);
+                                    uData = hData.getUChar(subname, 0, ref iRes, j);
                                     Flush("[{0}] = \"{1}\"", j + 1, uData);
                                 };
                                 iLevel--;
@@ -755,10 +754,19 @@ namespace ZendaBex
                             }
                             break;
                         }
+
+                    // Any other kind is written like the unsupported ones, so the separator
+                    // already written is followed by a key.
+                    default:
+                        Flush("-- unsupported type: '{0}'\n", subtype);
+                        for (i = 0; i <= iLevel; i++)
+                            Flush("\t");
+
+                        Flush("unsupported_{0} = nil", subname);
+                        break;
                 }
 
-                // Set after every member, including kinds the switch does not list, so every later
-                // member is preceded by ",\n".
+                // Set after every member, so every later member is preceded by ",\n".
                 needComma = false;
                 subtype = hData.getNextElement(ref subname, ref hEnum);
             }
