@@ -10,9 +10,10 @@ namespace Tests.Omg
 	// The gateway cmdlets of 004 run in PowerShell hosted in this process (the helper of the 006
 	// tests), against the gateway stand-in stubs/device, which must be running. Its address, serial
 	// number and user come from the stand-in's own settings (OMG_DEVICE_*), with its defaults.
+	[Collection("Gateway stand-in")]
 	public class OmgCmdletTests
 	{
-		private static readonly string Address = Setting("OMG_DEVICE_ADDRESS", "127.0.0.2");
+		internal static readonly string Address = Setting("OMG_DEVICE_ADDRESS", "127.0.0.2");
 		private static readonly string Serial = Setting("OMG_DEVICE_SERIAL", "40123");
 
 		private static string Setting(string name, string fallback)
@@ -22,7 +23,7 @@ namespace Tests.Omg
 
 		// Runs the script with $id (the serial number), $a1, $a2 and the session variables pointing the
 		// cmdlets at the stand-in.
-		private static List<string> Run(string script, params object[] args)
+		internal static List<string> Run(string script, params object[] args)
 		{
 			string session = string.Format("$OmgBroadcastAddress = '{0}'; $OmgUserName = '{1}'; $OmgUserPassword = '{2}'; $OmgTimeout = [uint32]3000; ",
 				Address, Setting("OMG_DEVICE_USER", "admin"), Setting("OMG_DEVICE_PASSWORD", "admin"));
@@ -66,9 +67,7 @@ namespace Tests.Omg
 				+ "(Get-OmDateTime $id).ToString('s'); Invoke-OmCommand $id \"date +'%Y-%m-%dT%H:%M:%S'\"");
 			Assert.Equal(new[] { "serial number: " + Serial, "False", "True" }, lines.Take(3));
 			Assert.Equal(lines[4], lines[3]);
-			// The box's "date" is read with a 12-hour pattern (issue 8): compare modulo 12 hours.
-			double seconds = Math.Abs((DateTime.Parse(lines[5]) - DateTime.Parse(lines[6])).TotalSeconds) % 43200;
-			Assert.True(seconds < 5 || seconds > 43195, lines[5] + " / " + lines[6]);
+			Assert.InRange((DateTime.Parse(lines[6]) - DateTime.Parse(lines[5])).TotalSeconds, 0, 5);
 		}
 
 		// Cmdlets.cs:88: every info cmdlet gives its objects, and the Lua filter reaches the box.
