@@ -12,7 +12,6 @@ namespace Tests.Omg
 {
 	// The configuration, clock, certificate and inbound call cmdlets of 004 (issue 8) against the
 	// gateway stand-in. Each test puts back on the box what it changed.
-	[Collection("Gateway stand-in")]
 	public class ConfigTests : IDisposable
 	{
 		private int err;
