@@ -14,7 +14,7 @@ namespace BrareMex.SCOM.ManagementPack.ConfigurationProgram.Helpers
 {
     public class CmdletHelper
     {
-        private static RunspaceConfiguration currentRunspaceConfigurationOmg;
+        private static InitialSessionState currentRunspaceConfigurationOmg;
         private static Runspace currentRunspaceOmg;
         private static Pipeline currentPipelineOmg;
         private static Mutex mxOmg;
@@ -214,7 +214,7 @@ namespace BrareMex.SCOM.ManagementPack.ConfigurationProgram.Helpers
 
                 currentPipelineOmg = null;
                 Helper.WriteOutput("Cmdlet: new Runspace");
-                currentRunspaceConfigurationOmg = RunspaceConfiguration.Create();
+                currentRunspaceConfigurationOmg = InitialSessionState.CreateDefault();
                 currentRunspaceOmg = RunspaceFactory.CreateRunspace(currentRunspaceConfigurationOmg);
                 currentRunspaceOmg.Open();
 
@@ -475,19 +475,19 @@ namespace BrareMex.SCOM.ManagementPack.ConfigurationProgram.Helpers
                         Helper.WriteOutput("Cmdlet: returnobjects: " + returnobject.Count);
                         foreach (PSObject o in returnobject)
                         {
-                            outputobjects.Add(returnobject);
+                            outputobjects.Add(o);
                             sb.AppendLine(o.ToString());
                         }
                         Helper.WriteOutput("Cmdlet: errorobjects: " + errorreader.Count);
                         foreach (object o in errorreader.ReadToEnd())
                         {
-                            outputobjects.Add(returnobject);
+                            outputobjects.Add(o);
                             sb.AppendLine(o.ToString());
                         }
                         Helper.WriteOutput("Cmdlet: outputobjects: " + inputreader.Count);
                         foreach (PSObject o in inputreader.ReadToEnd())
                         {
-                            outputobjects.Add(returnobject);
+                            outputobjects.Add(o);
                             sb.AppendLine(o.ToString());
                         }
                         inputreader.Close();

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using BrareMex.SCOM.ManagementPack.ConfigurationProgram.Helpers;
 using System.IO;
+using TalvoBex;
 
 
 namespace BrareMex.SCOM.ManagementPack.ConfigurationProgram.Model
@@ -47,7 +48,7 @@ namespace BrareMex.SCOM.ManagementPack.ConfigurationProgram.Model
         {
             foreach (Gateway item in this)
             {
-                if (identity == item.Identity)
+                if (string.Compare(identity, item.Identity, true) == 0)
                 {
                     return item;
                 }
@@ -102,7 +103,7 @@ namespace BrareMex.SCOM.ManagementPack.ConfigurationProgram.Model
             Settings appSettings = new Settings();
             // FileMode.Create truncates the file before the new JSON is written. If the open times
             // out, the file is left as it was, and no error is reported.
-            using (SafeFileStream fs = new SafeFileStream(Path.Combine(appSettings.AppDataPath, "gateways.txt"), FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite))
+            using (SafeFileStream fs = new SafeFileStream(Path.Combine(appSettings.AppDataPath, "Gateways.txt"), FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite))
             {                
                 // Waits up to 20 seconds for the file lock.
                 if (fs.TryOpen(new TimeSpan(0,0,20)))

@@ -5,7 +5,7 @@ using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using BrareMex.SCOM.ManagementPack.ConfigurationProgram.Helpers;
 using BrareMex.SCOM.ManagementPack.ConfigurationProgram.Properties;
-using BrareMex.SCOM.ManagementPack.ConfigurationProgram.SharedResources.AppMessages;
+using static BrareMex.SCOM.ManagementPack.ConfigurationProgram.SharedResources.AppMessages;
 using BrareMex.SCOM.ManagementPack.ConfigurationProgram.ViewModel;
 
 namespace BrareMex.SCOM.ManagementPack.ConfigurationProgram.View
@@ -130,6 +130,8 @@ namespace BrareMex.SCOM.ManagementPack.ConfigurationProgram.View
                     return ViewHolder.StaticLogsView;
                 case "Gateways":
                     return ViewHolder.StaticGatewaysView;
+                case "About":
+                    return ViewHolder.StaticAboutView;
                 default:
                     return null;
             }

@@ -3,7 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using BrareMex.SCOM.ManagementPack.ConfigurationProgram.Helpers;
-using BrareMex.SCOM.ManagementPack.ConfigurationProgram.SharedResources.AppMessages;
+using static BrareMex.SCOM.ManagementPack.ConfigurationProgram.SharedResources.AppMessages;
 using BrareMex.SCOM.ManagementPack.ConfigurationProgram.ViewModel;
 
 namespace BrareMex.SCOM.ManagementPack.ConfigurationProgram.View
@@ -132,6 +132,15 @@ namespace BrareMex.SCOM.ManagementPack.ConfigurationProgram.View
         {
             Settings oSettings = new Settings();
             oSettings.Load();
+        }
+
+        /// <summary>
+        /// Reloads the licence, then the gateways, so the list shows the licence now in force.
+        /// </summary>
+        private void btnLicenseRefresh_Click(object sender, RoutedEventArgs e)
+        {
+            GenericAppMessage.Send(null, MessageType.LicenseRefresh);
+            GenericAppMessage.Send(null, MessageType.GatewaysRefresh);
         }
 
         /// <summary>

@@ -1,6 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
-using BrareMex.SCOM.ManagementPack.ConfigurationProgram.SharedResources.AppMessages;
+using static BrareMex.SCOM.ManagementPack.ConfigurationProgram.SharedResources.AppMessages;
 using BrareMex.SCOM.ManagementPack.ConfigurationProgram.ViewModel;
 
 namespace BrareMex.SCOM.ManagementPack.ConfigurationProgram.View
@@ -54,6 +54,21 @@ namespace BrareMex.SCOM.ManagementPack.ConfigurationProgram.View
         private void RestartService(object sService)
         {
             ((ServiceViewModel)this.DataContext).RestartService();
+        }
+
+        private void btnStart_Click(object sender, RoutedEventArgs e)
+        {
+            GenericAppMessage.Send(null, MessageType.ServiceStartClicked);
+        }
+
+        private void btnStop_Click(object sender, RoutedEventArgs e)
+        {
+            GenericAppMessage.Send(null, MessageType.ServiceStopClicked);
+        }
+
+        private void btnRestart_Click(object sender, RoutedEventArgs e)
+        {
+            GenericAppMessage.Send(null, MessageType.ServiceRestartClicked);
         }
     }
 }

@@ -10,9 +10,8 @@ using System.Diagnostics;
 using BrareMex.SCOM.ManagementPack.ConfigurationProgram.SharedResources;
 using BrareMex.SCOM.ManagementPack.ConfigurationProgram.Model;
 using BrareMex.SCOM.ManagementPack.ConfigurationProgram.View;
-using BrareMex.SCOM.ManagementPack.ConfigurationProgram.SharedResources.AppMessages;
+using static BrareMex.SCOM.ManagementPack.ConfigurationProgram.SharedResources.AppMessages;
 using BrareMex.SCOM.ManagementPack.ConfigurationProgram.Helpers;
-using LANRORIA.Logger;
 using System.Windows.Forms;
 using System.ComponentModel;
 using System.Reflection;
@@ -640,7 +639,8 @@ namespace BrareMex.SCOM.ManagementPack.ConfigurationProgram.ViewModel
                     string sCmdletname = "Import-OmSSHKey";
                     try
                     {
-                        CmdletHelper.RunCmdlet(sCmdletname, paramlist, out sError, out PSOutput);
+                        CmdletHelper.RunCmdlet(sCmdletname, paramlist, out sError, out object oOutput);
+                        PSOutput = oOutput as Collection<PSObject>;
                         // Empty or null output shows no popup at all. Only the progress indicator
                         // is hidden.
                         if (PSOutput != null && PSOutput.Count > 0)
@@ -760,7 +760,8 @@ namespace BrareMex.SCOM.ManagementPack.ConfigurationProgram.ViewModel
                 string sCmdletname = "Export-OmZmqKeys";
                 try
                 {
-                    CmdletHelper.RunCmdlet(sCmdletname, paramlist, out sError, out PSOutput);
+                    CmdletHelper.RunCmdlet(sCmdletname, paramlist, out sError, out object oOutput);
+                    PSOutput = oOutput as Collection<PSObject>;
                     if (PSOutput != null && PSOutput.Count > 0)
                     {
                         foreach (PSObject objPSObject in PSOutput)

@@ -10,7 +10,7 @@ namespace BrareMex.SCOM.ManagementPack.ConfigurationProgram.ViewModel
     using BrareMex.SCOM.ManagementPack.ConfigurationProgram.Model;
     using GalaSoft.MvvmLight;
     using GalaSoft.MvvmLight.Command;
-    using BrareMex.SCOM.ManagementPack.ConfigurationProgram.SharedResources.AppMessages;
+    using static BrareMex.SCOM.ManagementPack.ConfigurationProgram.SharedResources.AppMessages;
     using BrareMex.SCOM.ManagementPack.ConfigurationProgram.View;
     using Microsoft.Win32;
     using Xceed.Wpf.Toolkit;

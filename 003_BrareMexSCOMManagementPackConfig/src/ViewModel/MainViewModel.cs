@@ -6,11 +6,9 @@ using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
 using BrareMex.SCOM.ManagementPack.ConfigurationProgram.Helpers;
-using BrareMex.SCOM.ManagementPack.ConfigurationProgram.SharedResources.AppMessages;
-using BrareMex.SCOM.ManagementPack.ConfigurationProgram.Entities;
+using static BrareMex.SCOM.ManagementPack.ConfigurationProgram.SharedResources.AppMessages;
 using BrareMex.SCOM.ManagementPack.ConfigurationProgram.View;
 using BrareMex.SCOM.ManagementPack.ConfigurationProgram.SharedResources;
-using BrareMex.SCOM.ManagementPack.ConfigurationProgram.SharedResources.cmdlets;
 using BrareMex.SCOM.ManagementPack.ConfigurationProgram.Model;
 
 namespace BrareMex.SCOM.ManagementPack.ConfigurationProgram.ViewModel

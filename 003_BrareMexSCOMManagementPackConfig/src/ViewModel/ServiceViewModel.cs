@@ -3,7 +3,7 @@ using System.Threading;
 using System.Windows;
 using System.ServiceProcess;
 using GalaSoft.MvvmLight;
-using BrareMex.SCOM.ManagementPack.ConfigurationProgram.SharedResources.AppMessages;
+using static BrareMex.SCOM.ManagementPack.ConfigurationProgram.SharedResources.AppMessages;
 using BrareMex.SCOM.ManagementPack.ConfigurationProgram.Helpers;
 
 namespace BrareMex.SCOM.ManagementPack.ConfigurationProgram.ViewModel
@@ -212,11 +212,11 @@ namespace BrareMex.SCOM.ManagementPack.ConfigurationProgram.ViewModel
         public void StopServiceQueryThread()
         {
             // The flag is cleared first and the reference nulled last. The loop tests both, so
-            // either ends it.
+            // either ends it; Join waits for that, so no old loop runs beside a new one.
             RunQueryServiceThread = false;
             if (QueryServiceThread != null)
             {
-                QueryServiceThread.Abort();
+                QueryServiceThread.Join();
             }
             QueryServiceThread = null;
         }

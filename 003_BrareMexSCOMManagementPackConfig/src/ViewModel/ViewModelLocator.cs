@@ -1,7 +1,7 @@
 using System.Windows;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Ioc;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using BrareMex.SCOM.ManagementPack.ConfigurationProgram.ViewModel;
 
 namespace BrareMex.SCOM.ManagementPack.ConfigurationProgram.ViewModel
@@ -31,6 +31,7 @@ namespace BrareMex.SCOM.ManagementPack.ConfigurationProgram.ViewModel
             SimpleIoc.Default.Register<ServiceSettingsViewModel>();
             SimpleIoc.Default.Register<AddEditGatewayViewModel>();
             SimpleIoc.Default.Register<FindGatewaysViewModel>();
+            SimpleIoc.Default.Register<AboutViewModel>();
         }
 
         #region ViewModels
@@ -111,6 +112,17 @@ namespace BrareMex.SCOM.ManagementPack.ConfigurationProgram.ViewModel
                 return ServiceLocator.Current.GetInstance<ServiceViewModel>();
             }
         }
+
+        /// <summary>
+        /// Gets the About property.
+        /// </summary>
+        public AboutViewModel About
+        {
+            get
+            {
+                return ServiceLocator.Current.GetInstance<AboutViewModel>();
+            }
+        }
         #endregion
 
         #region Cleanup
@@ -127,6 +139,7 @@ namespace BrareMex.SCOM.ManagementPack.ConfigurationProgram.ViewModel
             ServiceLocator.Current.GetInstance<ServiceViewModel>().Cleanup();
             ServiceLocator.Current.GetInstance<GatewaysViewModel>().Cleanup();
             ServiceLocator.Current.GetInstance<LogsViewModel>().Cleanup();
+            ServiceLocator.Current.GetInstance<AboutViewModel>().Cleanup();
             ServiceLocator.Current.GetInstance<MainViewModel>().Cleanup();
         }
         #endregion
