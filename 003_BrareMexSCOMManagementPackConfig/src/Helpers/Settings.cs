@@ -29,7 +29,7 @@ namespace BrareMex.SCOM.ManagementPack.ConfigurationProgram.Helpers
         {
             get
             {
-                return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "BrareMex", "ManagementPack");
+                return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.DoNotVerify), "BrareMex", "ManagementPack");
             }
         }
 
