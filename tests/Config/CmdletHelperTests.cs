@@ -29,7 +29,7 @@ namespace Tests.Config
 
 		static CmdletHelperTests()
 		{
-			string modules = Path.Combine(Path.GetTempPath(), "ommodules" + Guid.NewGuid().ToString("N"));
+			string modules = Path.Combine(AppContext.BaseDirectory, "installed");
 			Directory.CreateDirectory(Path.Combine(modules, "BrareMex"));
 			File.WriteAllText(Path.Combine(modules, "BrareMex", "BrareMex.psd1"), "@{ ModuleVersion = '1.0.0'; NestedModules = @('"
 				+ Path.Combine(AppContext.BaseDirectory, "BrareMex.psd1") + "'); CmdletsToExport = '*' }");
