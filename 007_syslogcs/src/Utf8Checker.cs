@@ -93,13 +93,13 @@ class Utf8Checker
     /// as length parameter.
     /// </summary>
     /// <param name="buffer">Byte array containing content</param>
-    /// <returns>String representation of content, default Charset if not UTF-8 encoded</returns>
+    /// <returns>String representation of content, Latin-1 if not UTF-8 encoded</returns>
     internal static string GetString(byte[] buffer, int length)
     {
         if (IsUtf8(buffer, length))
             return Encoding.UTF8.GetString(buffer);
         else
-            return Encoding.Default.GetString(buffer);
+            return Encoding.Latin1.GetString(buffer);
     }
 
     /// <summary>

@@ -223,7 +223,10 @@ namespace BrareMex.Syslog.syslog_cs
                 }
                 catch (Exception ex)
                 {
-                    state.Dispose();
+                    // a bad datagram: drop it, the server's socket goes on receiving
+                    state.m_buffer = new byte[MAX_BUFFER_SIZE];
+                    state.m_bufferpos = 0;
+                    state.m_udpClient.BeginReceive(new AsyncCallback(OnSyslogUdpRead), state);
                 }
             }
         }
@@ -328,12 +331,9 @@ namespace BrareMex.Syslog.syslog_cs
                         // analyze array for contents
                         this.AnalyzeBuffer(state, iReadCount, sRemoteAddress);
 
-                        // clean buffer (buffer may contain remaining bytes)
-                        state.m_buffer = new byte[MAX_BUFFER_SIZE];
-
-                        // again for next client
+                        // again for next client, behind the remaining bytes
                         if (state.m_tcpClient.GetStream()?.CanRead ?? false)
-                            state.m_tcpClient.GetStream().BeginRead(state.m_buffer, state.m_bufferpos, MAX_BUFFER_SIZE, new AsyncCallback(OnSyslogTcpRead), state);
+                            state.m_tcpClient.GetStream().BeginRead(state.m_buffer, state.m_bufferpos, state.m_buffer.Length - state.m_bufferpos, new AsyncCallback(OnSyslogTcpRead), state);
                     }
                 }
                 catch (System.Net.Sockets.SocketException sex)
@@ -366,7 +366,8 @@ namespace BrareMex.Syslog.syslog_cs
 
                 // process the buffer
                 bool bEndTracked = false;
-                for(int i=0;i<iArrayLen;i++)
+                // a UDP datagram is one message: scan on to the 0x00 byte behind it, which ends it
+                for(int i=0;i<iArrayLen + (logState.m_udpClient != null ? 1 : 0);i++)
                 {
                     // initial 0x00 byte before syslog message
                     if (logState.m_buffer[i] == 0x00)
@@ -500,7 +501,7 @@ namespace BrareMex.Syslog.syslog_cs
                             lock (logState.m_log)
                             {
                                 if (logState.m_log.MessageReceived != null)
-                                    logState.m_log.MessageReceived.BeginInvoke(logState.m_log, logState.m_udpClient.Client, msg, new AsyncCallback(OnMessageReceivedEventHandled), logState);
+                                    logState.m_log.MessageReceived(logState.m_log, logState.m_udpClient.Client, msg);
                             }
                         }
 
@@ -516,7 +517,7 @@ namespace BrareMex.Syslog.syslog_cs
                             lock (logState.m_log)
                             {
                                 if (logState.m_log.MessageReceived != null)
-                                    logState.m_log.MessageReceived.BeginInvoke(logState.m_log, logState.m_tcpClient.Client, msg, new AsyncCallback(OnMessageReceivedEventHandled), logState);
+                                    logState.m_log.MessageReceived(logState.m_log, logState.m_tcpClient.Client, msg);
                             }
                         }
 
@@ -528,8 +529,11 @@ namespace BrareMex.Syslog.syslog_cs
                 }, m_cancel.Token);
                 taskmsg.Start();
                 
+                // the read held more: analyze the rest too (the last call continues receiving)
+                if (bEndTracked && logState.m_bufferpos > 0)
+                    this.AnalyzeBuffer(logState, 0, sRemoteAddress);
                 // continue receiving again for next possible client
-                if (logState.m_udpClient != null)
+                else if (logState.m_udpClient != null)
                     logState.m_udpClient.BeginReceive(new AsyncCallback(OnSyslogUdpRead), logState);
             }
         }

@@ -96,6 +96,7 @@ namespace BrareMex.Syslog.syslog_cs.Model
                 // throws.
                 while (ByteAt(syslogBuffer, i) != ' ') { i++; hlen++; }
                 this.HOSTNAME = this.HostName = Encoding.ASCII.GetString(syslogBuffer, index, hlen).Trim();
+                i++;    // skip the space after the host name
             }
             else if (DateTime.TryParseExact(Encoding.ASCII.GetString(syslogBuffer, i, 16).Trim(), "MMM  d HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.AllowWhiteSpaces, out result))
             {
@@ -106,6 +107,7 @@ namespace BrareMex.Syslog.syslog_cs.Model
                 int hlen = 0;
                 while (ByteAt(syslogBuffer, i) != ' ') { i++; hlen++; }
                 this.HOSTNAME = this.HostName = Encoding.ASCII.GetString(syslogBuffer, index, hlen).Trim();
+                i++;    // skip the space after the host name
             }
             else
             {
@@ -113,10 +115,6 @@ namespace BrareMex.Syslog.syslog_cs.Model
                 this.TIMESTAMP = Date.ToString("MMM d HH:mm:ss", CultureInfo.InvariantCulture);
                 this.HOSTNAME = this.HostName = sourceHost;
             }
-
-            // Skips the space after the host name, or one byte of the body when no timestamp was
-            // found.
-            i++;
 
             HEADER = string.Format("{0} {1}", TIMESTAMP, HostName);
 

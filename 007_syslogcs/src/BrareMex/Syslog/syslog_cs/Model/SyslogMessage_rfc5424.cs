@@ -260,8 +260,7 @@ namespace BrareMex.Syslog.syslog_cs.Model
                 var start = i;
                 var end = start;
                 // Scans byte by byte for ']' and splits elements at "][" boundaries; the last
-                // element ends at "] ". An element ending at the end of the buffer is never added
-                // to the list.
+                // element ends at "] " or at the end of the buffer.
                 do
                 {
                     i++;
@@ -278,6 +277,7 @@ namespace BrareMex.Syslog.syslog_cs.Model
                         }
                         if (i + 1 >= syslogBuffer.Length)
                         {
+                            StructuredData.Add(new StructuredDataElem(ByteExtensions.GetByteRange(syslogBuffer, start, i - start + 1)));
                             break; // no more data
                         }
                         if (syslogBuffer[i + 1] == ('['))
@@ -310,9 +310,10 @@ namespace BrareMex.Syslog.syslog_cs.Model
                         }
                     }
                 } while (i + 1 < syslogBuffer.Length);
-                // sd_len counts bytes advanced from the opening '[', so the final ']' is excluded
-                // from STRUCTUREDDATA.
-                this.STRUCTUREDDATA = Utf8Checker.GetString(ByteExtensions.GetByteRange(syslogBuffer, sd_idx, sd_len));
+                // sd_len counts bytes advanced from the opening '[', so the final ']' is one more;
+                // i then steps past it, like past the NIL value, so MSG starts after the space.
+                this.STRUCTUREDDATA = Utf8Checker.GetString(ByteExtensions.GetByteRange(syslogBuffer, sd_idx, sd_len + 1));
+                i++;
             }
 
             // With no bytes left after structured data, MSG and Message stay null rather than

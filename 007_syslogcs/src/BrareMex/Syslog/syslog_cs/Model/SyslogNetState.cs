@@ -40,8 +40,7 @@ namespace BrareMex.Syslog.syslog_cs.Model
             {
                 if (disposing)
                 {
-                    if (m_udpClient != null)
-                        m_udpClient.Close();
+                    // the UdpClient is the server's: it closes it
                     m_udpClient = null;
 
                     if (m_tcpClient != null)
