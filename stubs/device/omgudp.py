@@ -16,8 +16,9 @@ local port, e.g. 0, but not the box's port on the same address):
                        sipport=<SIP_UDP_PORT of the environment store, else 5066>\n
     Lines after the first are NAME=VALUE; a client ignores names it does not know. The client sends
     the request to the discovery address (a setting; broadcast on a real network, the stand-in's
-    address here), collects answers until its timeout, and picks the box whose serial or ip equals
-    its identity. GetUdpConnection = (ip, sipport).
+    address here, or 127.255.255.255: a box on a loopback address also takes requests sent to that
+    broadcast address, so every box running on this machine answers), collects answers until its
+    timeout, and picks the box whose serial or ip equals its identity. GetUdpConnection = (ip, sipport).
 
   Command request:     OMG CMD <tag> <command line>
   Answer:              OMG RESULT <tag> <exit code>\n<standard output of the command>
@@ -34,6 +35,7 @@ Usage: omgudp.py --root DIR --address ADDR --port N --ssh-port N --user NAME [--
 import argparse
 import os
 import pwd
+import select
 import signal
 import socket
 import subprocess
@@ -125,6 +127,13 @@ def main():
     box = Box(args)
     sock = socket.socket(socket.AF_INET, socket.SOCK_DGRAM)
     sock.bind((args.address, args.port))
+    socks = [sock]
+    if args.address.startswith("127."):
+        # the loopback broadcast reaches every box of this machine that listens on it
+        bcast = socket.socket(socket.AF_INET, socket.SOCK_DGRAM)
+        bcast.setsockopt(socket.SOL_SOCKET, socket.SO_REUSEADDR, 1)
+        bcast.bind(("127.255.255.255", args.port))
+        socks.append(bcast)
     if args.pidfile:
         with open(args.pidfile, "w") as f:
             f.write("%d\n" % os.getpid())
@@ -139,8 +148,9 @@ def main():
             sock.sendto(reply, peer)
 
     while True:
-        data, peer = sock.recvfrom(65535)
-        threading.Thread(target=serve, args=(data, peer), daemon=True).start()
+        for s in select.select(socks, [], [])[0]:
+            data, peer = s.recvfrom(65535)
+            threading.Thread(target=serve, args=(data, peer), daemon=True).start()
 
 
 if __name__ == "__main__":

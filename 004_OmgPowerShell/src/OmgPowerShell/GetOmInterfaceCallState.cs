@@ -28,6 +28,7 @@ namespace OmgPowerShell
       }
       else
       {
+        retArray = new List<InterfaceState>();
         string ilidSlot, ilidIndex, ilidType, l2state, l1state;
         string intfType = "";
         string intfIndex = "";

@@ -29,6 +29,7 @@ namespace OmgPowerShell
       }
       else
       {
+        retArray = new List<InterfaceState>();
         string ilidSlot, ilidIndex, ilidType;
         string intfType = "";
         string intfIndex = "";

@@ -128,7 +128,7 @@ namespace OmgPowerShell
             omg.Close();
             // A new connection object is built from the same cmdlet parameters, because the old
             // one was closed.
-            omg = new ZendaBex.Omg(Identity, UserName, UserPassword, UserKeyFile, ShellPrompt, Timeout, null, null, null, true);
+            ZendaBex.Omg.g_omg = omg = new ZendaBex.Omg(Identity, UserName, UserPassword, UserKeyFile, ShellPrompt, Timeout, null, null, null, true);
 
             // At most 30 polls are made; each poll is named as a 5 s wait, so about 150 s plus the
             // 20 s pause.

@@ -68,7 +68,7 @@ namespace ZendaBex
                                 // replace / with -
                                 string tmpfile = channel.Replace('/', '-');
                         
-                                if (!tmpfiles.Contains(tmpfile))
+                                if (!tmpfiles.Contains("BChannelState-" + tmpfile))
                                 {
                                     // The text after the last '-' is dropped, and S2M and S0 are
                                     // shown as PRI and BRI, so "1-x-S2M-3" becomes "1-x-PRI".
