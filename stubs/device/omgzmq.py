@@ -87,7 +87,14 @@ class Service:
         s.curve_secretkey = keys[1].encode()
         s.zap_domain = b"omg"
         s.linger = 0
-        s.bind("tcp://%s:%d" % (self.args.address, self.args.port))
+        for i in range(50):  # the socket closed just before frees the port a moment later
+            try:
+                s.bind("tcp://%s:%d" % (self.args.address, self.args.port))
+                break
+            except zmq.ZMQError as e:
+                if e.errno != zmq.EADDRINUSE or i == 49:
+                    raise
+                time.sleep(0.1)
         self.router = s
         self.keys = keys
         self.generation += 1

@@ -10,6 +10,7 @@ namespace Tests.Omg
 	// The gateway cmdlets of 004 run in PowerShell hosted in this process (the helper of the 006
 	// tests), against the gateway stand-in stubs/device, which must be running. Its address, serial
 	// number and user come from the stand-in's own settings (OMG_DEVICE_*), with its defaults.
+	[Collection(GatewayStandIn.Name)]
 	public class OmgCmdletTests
 	{
 		private static readonly string Address = Setting("OMG_DEVICE_ADDRESS", "127.0.0.2");

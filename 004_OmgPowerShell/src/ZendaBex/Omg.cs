@@ -420,6 +420,10 @@ namespace ZendaBex
         /// </summary>
         public List<string> DoCmdZmq(string command)
         {
+            if (string.IsNullOrEmpty(ZmqKey(ZmqOmgPublicKey, "zmqpublickey")) || string.IsNullOrEmpty(ZmqKey(ZmqUserPrivateKey, "zmquserprivatekey")))
+            {
+                throw new InvalidOperationException("no ZeroMQ keys for gateway");
+            }
             using (RequestSocket socket = new RequestSocket())
             {
                 socket.Options.CurveServerCertificate = NetMQCertificate.FromPublicKey(ZmqKey(ZmqOmgPublicKey, "zmqpublickey"));
