@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Text.RegularExpressions;
 using Xunit;
 
 namespace Tests.Omg
@@ -80,9 +79,9 @@ namespace Tests.Omg
 		public void GetOmAllBoxesListsTheBoxesThatAnswerAndNothingWithoutBoxes()
 		{
 			List<string> lines = Run(false, "$OmgBroadcastAddress = '127.255.255.255'; Get-OmAllBoxes | % { $_ } | % { \"$($_.Name)=$($_.Value)\" }; "
-				+ "Get-OmAllBoxes -FullInfo | % { $_ } | ? SerialNumber -eq $id | % { $_.IPAddress, $_.Name, $_.Version, $_.Channels, \"[$($_.SerialCode)]\" }; "
+				+ "Get-OmAllBoxes -FullInfo | % { $_ } | ? IPAddress -eq $a1 | % { $_.IPAddress, $_.Name, $_.Version, $_.Channels, \"[$($_.SerialCode)]\" }; "
 				+ "$OmgBroadcastAddress = '127.77.77.77'; $t = [DateTime]::Now; \"none: $(@(Get-OmAllBoxes | % { $_ }).Count) $(([DateTime]::Now - $t).TotalSeconds -lt 7)\"; "
-				+ "Invoke-OmCommand $id 'hostname; cat /usr/version' -PreferSSH");
+				+ "Invoke-OmCommand $a1 'hostname; cat /usr/version' -PreferSSH", Address);
 			Assert.Contains(Serial + "=" + Address, lines);
 			int n = lines.IndexOf(Address);
 			Assert.Equal(new[] { Address, lines[^2], lines[^1], "CHANNELS=2", "[]", "none: 0 True" }, lines.Skip(n).Take(6));
