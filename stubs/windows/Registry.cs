@@ -14,7 +14,7 @@ using System.Text;
 
 namespace Microsoft.Win32
 {
-	public static class Registry
+	internal static class Registry
 	{
 		public const string FileVariable = "BRAREMEX_REGISTRY";
 

@@ -80,16 +80,16 @@ namespace Tests.Config
 			}
 		}
 
-		[Fact(Skip = "the stand-in's omgcurvekeygen comes with issue 7 (004 gateway cmdlets, part 2)")]
+		[Fact]
 		public void ZmqKeysComeFromTheBox()
 		{
 			PSObject keys = Assert.Single(Run("Export-OmZmqKeys", Gateway("UserPassword", Password)));
 			Assert.Equal("TalvoBex.NameValue[]", keys.BaseObject.GetType().ToString());
 			Dictionary<string, string> values = ((NameValue[])keys.BaseObject).ToDictionary(v => v.Name, v => v.Value);
 			Assert.Equal(new[] { "ZmqOmgPublicKey", "ZmqUserPublicKey", "ZmqUserPrivateKey" }, values.Keys);
-			Assert.Equal(OnBox("cat /data/curvekeys/serverPublic", "UserPassword", Password), values["ZmqOmgPublicKey"]);
-			Assert.Equal(OnBox("cat /data/curvekeys/clientPublic", "UserPassword", Password), values["ZmqUserPublicKey"]);
-			Assert.Equal(OnBox("cat /data/curvekeys/clientPrivate", "UserPassword", Password), values["ZmqUserPrivateKey"]);
+			Assert.Equal(OnBox("cat /data/curvekeys/serverPublic; echo", "UserPassword", Password), values["ZmqOmgPublicKey"]);
+			Assert.Equal(OnBox("cat /data/curvekeys/clientPublic; echo", "UserPassword", Password), values["ZmqUserPublicKey"]);
+			Assert.Equal(OnBox("cat /data/curvekeys/clientPrivate; echo", "UserPassword", Password), values["ZmqUserPrivateKey"]);
 		}
 
 		// CmdletHelper.cs:478-490: each object of the script run is handed back (here its errors, the
