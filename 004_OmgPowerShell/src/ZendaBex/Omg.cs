@@ -355,6 +355,13 @@ namespace ZendaBex
             }
             m_shell.WriteLine(command);
             string output = m_shell.Expect(prompt, TimeSpan.FromMilliseconds(CommandTimeout));
+            // Output may itself end in the prompt character (a Z85 key can end in '#'): the prompt
+            // is only what nothing follows.
+            while (output != null && WaitForData(50))
+            {
+                string more = m_shell.Expect(prompt, TimeSpan.FromMilliseconds(CommandTimeout));
+                output = more == null ? null : output + more;
+            }
             if (output == null)
             {
                 // No prompt came back (e.g. the box went down): what arrived is the answer.
@@ -376,6 +383,12 @@ namespace ZendaBex
                 lines.RemoveAt(0);
             }
             return lines;
+        }
+
+        private bool WaitForData(int milliseconds)
+        {
+            Thread.Sleep(milliseconds);
+            return m_shell.DataAvailable;
         }
 
         /// <summary>
