@@ -64,7 +64,6 @@ namespace ZendaBex
         public string OmgSerialNumber { get; set; }
         public bool OmgFound { get; set; }
         public string ErrorString { get; set; }
-        public string HostName { get; set; }
         public int SshPort { get; set; } = 22;
         public string SipPort { get; set; } = "5066";
 
@@ -141,7 +140,6 @@ namespace ZendaBex
             int port;
             OmgIpAddress = answer.GetValueOrDefault("ip");
             OmgSerialNumber = answer.GetValueOrDefault("serial");
-            HostName = answer.GetValueOrDefault("hostname");
             if (int.TryParse(answer.GetValueOrDefault("sshport"), out port))
             {
                 SshPort = port;
