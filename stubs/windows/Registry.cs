@@ -1,11 +1,11 @@
 // Stands in for the Windows registry as seen through Microsoft.Win32.Registry, which works only on
-// Windows. Compiled into 004 only when not building on Windows; only the members that 004 calls
-// (Export-OmZmqKeys writes, ZendaBex.Omg reads). The values live in a text file, so a value
-// written by one process is read by the next: the file named by the environment variable
-// BRAREMEX_REGISTRY, else ~/.local/share/BrareMex/registry. Its lines are "[KEY]" (the full key
-// name, e.g. HKEY_LOCAL_MACHINE\SOFTWARE\Priroza\SBA) followed by that key's "name=value" lines;
-// names and keys are matched without regard to case, as in the registry, and values are kept as
-// strings (a backslash and a line break in a value are written as \\ and \n).
+// Windows. Compiled into 004 only when not building on Windows; only the member that 004 calls
+// (Export-OmZmqKeys writes). The values live in a text file that other programs can read: the
+// file named by the environment variable BRAREMEX_REGISTRY, else
+// ~/.local/share/BrareMex/registry. Its lines are "[KEY]" (the full key name, e.g.
+// HKEY_LOCAL_MACHINE\SOFTWARE\Priroza\SBA) followed by that key's "name=value" lines; names and
+// keys are matched without regard to case, as in the registry, and values are kept as strings (a
+// backslash and a line break in a value are written as \\ and \n).
 
 using System;
 using System.Collections.Generic;
@@ -104,23 +104,6 @@ namespace Microsoft.Win32
 				string tmp = path + "." + Environment.ProcessId + ".tmp";
 				File.WriteAllText(tmp, sb.ToString());
 				File.Move(tmp, path, true);
-			}
-		}
-
-		/// <summary>
-		/// The value of a key: null when the key is missing, defaultValue when the value is.
-		/// </summary>
-		public static object GetValue(string keyName, string valueName, object defaultValue)
-		{
-			lock (sync)
-			{
-				Dictionary<string, string> values;
-				if (!Load(FilePath()).TryGetValue(keyName, out values))
-				{
-					return null;
-				}
-				string value;
-				return values.TryGetValue(valueName ?? "", out value) ? value : defaultValue;
 			}
 		}
 	}

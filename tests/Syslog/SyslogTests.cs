@@ -31,6 +31,11 @@ namespace Tests.Syslog
 
             all = all.Concat(Take(got, 3)).OrderBy(s => s).ToArray();
             Assert.Equal(new[] { "Tcp RFC3164_BSD app: t2", "Tcp RFC5424 t1", "Tcp RFC5424 t3", "Udp RFC3164_BSD app: u2", "Udp RFC5424 u1" }, all);
+
+            // the sender closes: the server closes its end too (read gives 0, not a timeout)
+            tcp.Client.Shutdown(SocketShutdown.Send);
+            tcp.Client.ReceiveTimeout = 5000;
+            Assert.Equal(0, tcp.Client.Receive(new byte[1]));
         }
 
         static string[] Take(BlockingCollection<string> got, int n)
@@ -50,9 +55,10 @@ namespace Tests.Syslog
         [Fact]
         public void Rfc5424KeepsStructuredData()
         {
-            var m = (SyslogMessage_rfc5424)SyslogMessage.FromBytes(Encoding.ASCII.GetBytes("<165>1 - host app - - [a x=\"1\"][b y=\"2\"]"));
-            Assert.Equal("[a x=\"1\"][b y=\"2\"]", m.STRUCTUREDDATA);
+            var m = (SyslogMessage_rfc5424)SyslogMessage.FromBytes(Encoding.ASCII.GetBytes("<165>1 - host app - - [a x=\"1\" e=\"\" z=\"v\"][b y=\"2\"]"));
+            Assert.Equal("[a x=\"1\" e=\"\" z=\"v\"][b y=\"2\"]", m.STRUCTUREDDATA);
             Assert.Equal(new[] { "a", "b" }, m.StructuredData.Select(e => e.Id));
+            Assert.Equal(new[] { "1", "", "v" }, m.StructuredData[0].Parameters.Select(p => p.Value));
         }
     }
 }

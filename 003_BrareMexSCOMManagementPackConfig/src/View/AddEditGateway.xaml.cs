@@ -36,6 +36,12 @@ namespace BrareMex.SCOM.ManagementPack.ConfigurationProgram.View
             }
         }
 
+        // Runs before OKCommand: Enter leaves the focus in a text box, whose text reaches the gateway when it loses it.
+        private void btnOK_Click(object sender, RoutedEventArgs e)
+        {
+            ((UIElement)sender).Focus();
+        }
+
         private void btnPopup_Click(object sender, RoutedEventArgs e)
         {
             ((AddEditGatewayViewModel)this.DataContext).PopupWindowOpen = false;

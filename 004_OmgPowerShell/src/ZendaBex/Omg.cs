@@ -45,8 +45,6 @@ namespace ZendaBex
         // A command over SSH or ZeroMQ may run this long before its answer is given up.
         private const int CommandTimeout = 60000;
 
-        // Where Export-OmZmqKeys -Save keeps the ZeroMQ keys.
-        private const string ZmqKeysRegistryKey = "HKEY_LOCAL_MACHINE\\SOFTWARE\\Priroza\\SBA";
 
         public string m_sIdentity;
         public List<Omg> list = new List<Omg>();
@@ -284,20 +282,14 @@ namespace ZendaBex
         // Commands
         //
 
-        // The key given, else the one saved in the registry as valueName (Export-OmZmqKeys -Save).
-        private static string ZmqKey(string key, string valueName)
-        {
-            return !string.IsNullOrEmpty(key) ? key : Microsoft.Win32.Registry.GetValue(ZmqKeysRegistryKey, valueName, null) as string;
-        }
-
         /// <summary>
-        /// Runs a command over ZeroMQ when all three keys are set (given, else saved in the
-        /// registry) and SSH is not preferred, else over SSH.
+        /// Runs a command over ZeroMQ when all three keys are set and SSH is not preferred, else
+        /// over SSH.
         /// </summary>
         public List<string> DoCmd(string command)
         {
-            if (!PreferSSH && !string.IsNullOrEmpty(ZmqKey(ZmqUserPublicKey, "zmquserpublickey")) &&
-                !string.IsNullOrEmpty(ZmqKey(ZmqUserPrivateKey, "zmquserprivatekey")) && !string.IsNullOrEmpty(ZmqKey(ZmqOmgPublicKey, "zmqpublickey")))
+            if (!PreferSSH && !string.IsNullOrEmpty(ZmqUserPublicKey) && !string.IsNullOrEmpty(ZmqUserPrivateKey) &&
+                !string.IsNullOrEmpty(ZmqOmgPublicKey))
             {
                 return DoCmdZmq(command);
             }
@@ -427,19 +419,22 @@ namespace ZendaBex
 
         /// <summary>
         /// Runs a command over ZeroMQ (request/reply, CURVE with the user's key pair and the box's
-        /// public key; each given, else saved in the registry) and returns its output lines.
+        /// public key) and returns its output lines.
         /// </summary>
         public List<string> DoCmdZmq(string command)
         {
-            if (string.IsNullOrEmpty(ZmqKey(ZmqOmgPublicKey, "zmqpublickey")) || string.IsNullOrEmpty(ZmqKey(ZmqUserPrivateKey, "zmquserprivatekey")))
+            if (string.IsNullOrEmpty(OmgIpAddress))
+            {
+                throw new InvalidOperationException("no connection to gateway");
+            }
+            if (string.IsNullOrEmpty(ZmqOmgPublicKey) || string.IsNullOrEmpty(ZmqUserPrivateKey))
             {
                 throw new InvalidOperationException("no ZeroMQ keys for gateway");
             }
             using (RequestSocket socket = new RequestSocket())
             {
-                socket.Options.CurveServerCertificate = NetMQCertificate.FromPublicKey(ZmqKey(ZmqOmgPublicKey, "zmqpublickey"));
-                socket.Options.CurveCertificate = new NetMQCertificate(ZmqKey(ZmqUserPrivateKey, "zmquserprivatekey"),
-                    ZmqKey(ZmqUserPublicKey, "zmquserpublickey"));
+                socket.Options.CurveServerCertificate = NetMQCertificate.FromPublicKey(ZmqOmgPublicKey);
+                socket.Options.CurveCertificate = new NetMQCertificate(ZmqUserPrivateKey, ZmqUserPublicKey);
                 socket.Options.Linger = TimeSpan.Zero;
                 socket.Connect(string.Format("tcp://{0}:{1}", OmgIpAddress, ZmqPort));
                 socket.SendFrame(command);

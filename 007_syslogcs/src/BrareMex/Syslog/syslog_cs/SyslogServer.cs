@@ -335,6 +335,8 @@ namespace BrareMex.Syslog.syslog_cs
                         if (state.m_tcpClient.GetStream()?.CanRead ?? false)
                             state.m_tcpClient.GetStream().BeginRead(state.m_buffer, state.m_bufferpos, state.m_buffer.Length - state.m_bufferpos, new AsyncCallback(OnSyslogTcpRead), state);
                     }
+                    else
+                        state.Dispose();
                 }
                 catch (System.Net.Sockets.SocketException sex)
                 {
@@ -481,7 +483,9 @@ namespace BrareMex.Syslog.syslog_cs
                     logState.m_bufferpos = buf.Length;
                 }
 
-                // analyze and parse after receive
+                // analyze and parse after receive; the socket is taken now, as a sender that closes
+                // disposes the state before the task runs
+                Socket tcpSocket = logState.m_tcpClient?.Client;
                 Task taskmsg = new Task(() =>
                 {
                     try
@@ -506,7 +510,7 @@ namespace BrareMex.Syslog.syslog_cs
                         }
 
                         // handle TCP syslog
-                        if (logState.m_tcpClient != null)
+                        if (tcpSocket != null)
                         {
                             // handle status
                             logState.m_log.HandleStatusMessage(msg, logState.m_tcpClient);
@@ -517,7 +521,7 @@ namespace BrareMex.Syslog.syslog_cs
                             lock (logState.m_log)
                             {
                                 if (logState.m_log.MessageReceived != null)
-                                    logState.m_log.MessageReceived(logState.m_log, logState.m_tcpClient.Client, msg);
+                                    logState.m_log.MessageReceived(logState.m_log, tcpSocket, msg);
                             }
                         }
 

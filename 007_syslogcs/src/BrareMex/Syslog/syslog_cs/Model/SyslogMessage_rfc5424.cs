@@ -459,8 +459,9 @@ namespace BrareMex.Syslog.syslog_cs.Model
                     var param_value_idx = i;
                     if (param_value_idx >= paramBuffer.Length) throw new FormatException(string.Format("wrong buffer format, unexpected end of buffer in: {0}", Utf8Checker.GetString(paramBuffer)));
                     // The length drops the final byte, the closing quote, so Value holds the text
-                    // between the quotes with escapes left in place.
-                    this.PARAMVALUE = this.Value = Utf8Checker.GetString(ByteExtensions.GetByteRange(paramBuffer, param_value_idx, paramBuffer.Length - param_value_idx - 1));
+                    // between the quotes with escapes left in place ("" for an empty value).
+                    int param_value_len = paramBuffer.Length - param_value_idx - 1;
+                    this.PARAMVALUE = this.Value = param_value_len > 0 ? Utf8Checker.GetString(ByteExtensions.GetByteRange(paramBuffer, param_value_idx, param_value_len)) : "";
                 }
                 public override string ToString()
                 {
