@@ -30,7 +30,7 @@ local port, e.g. 0, but not the box's port on the same address):
 
   Anything else:       OMG ERROR <reason>
 
-Usage: omgudp.py --root DIR --address ADDR --port N --ssh-port N --user NAME [--pidfile FILE]
+Usage: omgudp.py --root DIR --address ADDR --ssh-port N --user NAME [--pidfile FILE]
 """
 import argparse
 import os
@@ -119,20 +119,19 @@ def main():
     ap = argparse.ArgumentParser()
     ap.add_argument("--root", required=True)
     ap.add_argument("--address", required=True)
-    ap.add_argument("--port", type=int, required=True)
     ap.add_argument("--ssh-port", type=int, default=22)
     ap.add_argument("--user", required=True)
     ap.add_argument("--pidfile")
     args = ap.parse_args()
     box = Box(args)
     sock = socket.socket(socket.AF_INET, socket.SOCK_DGRAM)
-    sock.bind((args.address, args.port))
+    sock.bind((args.address, 7770))
     socks = [sock]
     if args.address.startswith("127."):
         # the loopback broadcast reaches every box of this machine that listens on it
         bcast = socket.socket(socket.AF_INET, socket.SOCK_DGRAM)
         bcast.setsockopt(socket.SOL_SOCKET, socket.SO_REUSEADDR, 1)
-        bcast.bind(("127.255.255.255", args.port))
+        bcast.bind(("127.255.255.255", 7770))
         socks.append(bcast)
     if args.pidfile:
         with open(args.pidfile, "w") as f:

@@ -24,7 +24,7 @@ Power control: the box's omgrestart, reboot and poweroff write their request int
             emptied), with the same OMG_DEVICE_* settings;
   poweroff  the same, back after 4 s.
 
-Usage: omgzmq.py --root DIR --address ADDR --port N --user NAME [--pidfile FILE]
+Usage: omgzmq.py --root DIR --address ADDR --user NAME [--pidfile FILE]
 """
 import argparse
 import os
@@ -89,7 +89,7 @@ class Service:
         s.linger = 0
         for i in range(50):  # the socket closed just before frees the port a moment later
             try:
-                s.bind("tcp://%s:%d" % (self.args.address, self.args.port))
+                s.bind("tcp://%s:%d" % (self.args.address, 5555))
                 break
             except zmq.ZMQError as e:
                 if e.errno != zmq.EADDRINUSE or i == 49:
@@ -172,7 +172,6 @@ def main():
     ap = argparse.ArgumentParser()
     ap.add_argument("--root", required=True)
     ap.add_argument("--address", required=True)
-    ap.add_argument("--port", type=int, default=5555)
     ap.add_argument("--user", required=True)
     ap.add_argument("--pidfile")
     args = ap.parse_args()

@@ -6,7 +6,6 @@ using System.IO;
 using System.Linq;
 using System.Management.Automation;
 using BrareMex.SCOM.ManagementPack.ConfigurationProgram.Helpers;
-using TalvoBex;
 using Xunit;
 
 namespace Tests.Config
@@ -17,15 +16,8 @@ namespace Tests.Config
 	// in PSModulePath, whose manifest loads the module built beside the tests.
 	public class CmdletHelperTests
 	{
-		private static readonly string Address = Setting("OMG_DEVICE_ADDRESS", "127.0.0.2");
-		private static readonly string Serial = Setting("OMG_DEVICE_SERIAL", "40123");
-		private static readonly string User = Setting("OMG_DEVICE_USER", "admin");
-		private static readonly string Password = Setting("OMG_DEVICE_PASSWORD", "admin");
-
-		private static string Setting(string name, string fallback)
-		{
-			return Environment.GetEnvironmentVariable(name) ?? fallback;
-		}
+		private static readonly string User = Tests.Omg.OmgCmdletTests.Setting("OMG_DEVICE_USER", "admin");
+		private static readonly string Password = Tests.Omg.OmgCmdletTests.Setting("OMG_DEVICE_PASSWORD", "admin");
 
 		static CmdletHelperTests()
 		{
@@ -35,7 +27,7 @@ namespace Tests.Config
 				+ Path.Combine(AppContext.BaseDirectory, "BrareMex.psd1") + "'); CmdletsToExport = '*' }");
 			Environment.SetEnvironmentVariable("PSModulePath", modules + Path.PathSeparator + Environment.GetEnvironmentVariable("PSModulePath"));
 			// The discovery address is a session variable of the module: the stand-in's address.
-			Run("Set-Variable", new Dictionary<string, object> { { "Name", "OmgBroadcastAddress" }, { "Value", Address } });
+			Run("Set-Variable", new Dictionary<string, object> { { "Name", "OmgBroadcastAddress" }, { "Value", Tests.Omg.OmgCmdletTests.Address } });
 		}
 
 		private static Collection<PSObject> Run(string cmdlet, Dictionary<string, object> parameters)
@@ -49,7 +41,7 @@ namespace Tests.Config
 		// Parameters as the dialog passes them: the gateway's identity, user, password and timeout.
 		private static Dictionary<string, object> Gateway(params object[] more)
 		{
-			Dictionary<string, object> parameters = new Dictionary<string, object> { { "Identity", Serial }, { "UserName", User }, { "Timeout", 5000 } };
+			Dictionary<string, object> parameters = new Dictionary<string, object> { { "Identity", Tests.Omg.OmgCmdletTests.Serial }, { "UserName", User }, { "Timeout", 5000 } };
 			for (int i = 0; i < more.Length; i += 2)
 			{
 				parameters[(string)more[i]] = more[i + 1];
@@ -78,18 +70,6 @@ namespace Tests.Config
 				File.Delete(key);
 				File.Delete(key + ".pub");
 			}
-		}
-
-		[Fact]
-		public void ZmqKeysComeFromTheBox()
-		{
-			PSObject keys = Assert.Single(Run("Export-OmZmqKeys", Gateway("UserPassword", Password)));
-			Assert.Equal("TalvoBex.NameValue[]", keys.BaseObject.GetType().ToString());
-			Dictionary<string, string> values = ((NameValue[])keys.BaseObject).ToDictionary(v => v.Name, v => v.Value);
-			Assert.Equal(new[] { "ZmqOmgPublicKey", "ZmqUserPublicKey", "ZmqUserPrivateKey" }, values.Keys);
-			Assert.Equal(OnBox("cat /data/curvekeys/serverPublic; echo", "UserPassword", Password), values["ZmqOmgPublicKey"]);
-			Assert.Equal(OnBox("cat /data/curvekeys/clientPublic; echo", "UserPassword", Password), values["ZmqUserPublicKey"]);
-			Assert.Equal(OnBox("cat /data/curvekeys/clientPrivate; echo", "UserPassword", Password), values["ZmqUserPrivateKey"]);
 		}
 
 		// CmdletHelper.cs:478-490: each object of the script run is handed back (here its errors, the

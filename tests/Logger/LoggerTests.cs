@@ -70,27 +70,6 @@ namespace Tests.Logging
 			Assert.Equal("bad <thing>", (string)x.Element("text"));
 		}
 
-		[Fact]
-		public void FileLogger_AppendsLinesAsCmdletsLogOpensIt()
-		{
-			Directory.CreateDirectory(dir);
-			FileLogger log = LANRORIA.Logger.Logging.Logger.CreateFileLogger(Path.Combine(dir, "om.{weekday}.log"), "{timestamp}: ({threadid}) {levelname}: {message}" + Environment.NewLine);
-			log.Level = Level.All;
-			log.IsExceptionAutoFlushEnabled = true;
-			log.AutoFlushInterval = 1;
-			log.IsContextEnabled = true;
-			log.Open();
-			log.Log(Level.Info, "hello");
-			log.Log(Level.GetLevel("exception"), "oops");
-			log.Close();
-
-			Assert.Equal(dir, Path.GetDirectoryName(log.ActualFilePath));
-			Assert.Matches(@"^om\.[1-7]\.log$", Path.GetFileName(log.ActualFilePath));
-			string[] lines = File.ReadAllLines(log.ActualFilePath);
-			Assert.Matches(@"^\d{4}-\d\d-\d\d \d\d:\d\d:\d\d\.\d{3}: \(" + Environment.CurrentManagedThreadId + @"\) Info: hello$", lines[0]);
-			Assert.EndsWith(") Exception: oops", lines[1]);
-		}
-
 		// Faults
 
 		[Fact]

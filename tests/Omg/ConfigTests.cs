@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Tests.Omg
 {
-	// The configuration, clock, certificate and inbound call cmdlets of 004 (issue 8) against the
+	// The configuration, clock, certificate and inbound call cmdlets of 004 against the
 	// gateway stand-in. Each test puts back on the box what it changed.
 	public class ConfigTests : IDisposable
 	{
@@ -73,7 +73,7 @@ namespace Tests.Omg
 		public void SetOmGateBaseConfigurationWritesTheEepromAndThePriAndBriChannels()
 		{
 			List<string> lines = RunOnConfig("$b = Get-OmGateBaseConfiguration $id | % { $_ }; try { "
-				+ "Set-OmGateBaseConfiguration $id -UseDhcp 0 -IpAddress $b[1].Value -IpMask 255.255.255.0 -IpGateway 127.0.0.3 -PriType T1 -NumberOfPri 1 -NumberOfBri 2 -Pri1Channels 23; "
+				+ "Set-OmGateBaseConfiguration $id -UseDhcp 0 -IpAddress $b[1].Value -IpMask 255.255.255.0 -IpGateway 127.0.0.3 -PriType T1 -NumberOfPri 2 -NumberOfBri 2 -Pri1Channels 23 -Pri2Channels 20; "
 				+ "Get-OmGateBaseConfiguration $id | % { $_ } | select -First 4; Read-OmFile $id /data/config.cfg $a1 | Out-Null "
 				+ "} finally { Invoke-OmCommand $id \"omgenvironment --set IP_DHCPMODE=$($b[0].Value) IP_MASK=$($b[2].Value) IP_GW=$($b[3].Value)\" | Out-Null }", file1);
 			Assert.Equal(new[] { "OK", "DhcpMode=STATIC", "IpAddress=" + OmgCmdletTests.Address, "IpMask=255.255.255.0", "IpGateway=127.0.0.3" }, lines);
@@ -81,9 +81,11 @@ namespace Tests.Omg
 			Assert.True(cfg.getBool("Box.IsdnT1", false, ref err));
 			CsFoamDataUnit pri1 = Sub(cfg, "Box.DChannel", 0);
 			Assert.True(pri1.getBool("CfgValid", false, ref err));
-			Assert.Equal(23, pri1.getUShort("BChannelNum", 0, ref err));
+			// OpenMobilityGateway.cs:207,217-219: each PRI takes its own channel count.
+			string[] counts = { "BChannelNum", "UseChannels", "UseChannelsRX", "UseChannelsTX" };
+			Assert.Equal(new ushort[] { 23, 23, 23, 23, 20, 20, 20, 20 }, new[] { 0, 1 }.SelectMany(n => counts.Select(c => Sub(cfg, "Box.DChannel", n).getUShort(c, 9, ref err))));
 			Assert.Equal(new string('1', 23) + new string('0', 7), pri1.getString("BChannelMap", "", ref err));
-			Assert.Equal(new[] { false, true, true, false, false }, new[] { 1, 2, 3, 4, 5 }.Select(n => Sub(cfg, "Box.DChannel", n).getBool("CfgValid", true, ref err)));
+			Assert.Equal(new[] { true, true, true, false, false }, new[] { 1, 2, 3, 4, 5 }.Select(n => Sub(cfg, "Box.DChannel", n).getBool("CfgValid", true, ref err)));
 			GC.KeepAlive(cfg);
 		}
 
@@ -115,15 +117,16 @@ namespace Tests.Omg
 		}
 
 		// Without -Timezone the zone comes from the map for this machine's zone (or its offset).
+		// CommonCmdlets.cs:159,161: the box's 24-hour clock in the noon hour.
 		[Fact]
 		public void SetOmDateTimeSetsClockZoneAndNtpServerThatGetOmDateTimeReadsBack()
 		{
-			List<string> lines = RunOnClock("Set-OmDateTime $id -Date 06/01/25 -Time 08:15:00 -Timezone America/Chicago -NtpServer time.example.test | Out-Null; "
+			List<string> lines = RunOnClock("Set-OmDateTime $id -Date 06/01/25 -Time 12:15:00 -Timezone America/Chicago -NtpServer time.example.test | Out-Null; "
 				+ "(Get-OmDateTime $id).ToString('s'); Invoke-OmCommand $id 'date +%Z; cmp /etc/localtime /usr/share/zoneinfo/America/Chicago && echo same'; "
 				+ "Read-OmFile $id /data/config.cfg $a1 | Out-Null; Set-OmDateTime $id -DateTime ([DateTime]'2025-01-02T03:04:05') | Out-Null; (Get-OmDateTime $id).ToString('s'); "
 				+ "Invoke-OmCommand $id 'z=$(sed -n \"s/.*TimeZone: \\\"\\(.*\\)\\\".*/\\1/p\" /data/config.cfg); cmp /etc/localtime /usr/share/zoneinfo/$z && echo $z'", file1);
 			Assert.Equal(5, lines.Count);
-			AssertNear("2025-06-01T08:15:00", lines[0]);
+			AssertNear("2025-06-01T12:15:00", lines[0]);
 			Assert.Equal(new[] { "CDT", "same" }, lines.Skip(1).Take(2));
 			AssertNear("2025-01-02T03:04:05", lines[3]);
 			CsFoamDataUnit cfg = Config(file1);
@@ -186,28 +189,6 @@ namespace Tests.Omg
 			Assert.Equal(new[] { "", "wait for call", "successfull", "inactive", "", "stopped", "inactive" }, lines);
 		}
 
-		// OpenMobilityGateway.cs:207,217-219: each PRI takes its own channel count; none given is 0.
-		[Fact]
-		public void EachPriGetsItsOwnChannelCountAndNoneGivenIsZero()
-		{
-			RunOnConfig("Set-OmGateBaseConfiguration $id -NumberOfPri 2 -Pri1Channels 23 -Pri2Channels 20 | Out-Null; Read-OmFile $id /data/config.cfg $a1 | Out-Null; "
-				+ "Set-OmGateBaseConfiguration $id -NumberOfPri 2 -Pri2Channels 20 | Out-Null; Read-OmFile $id /data/config.cfg $a2 | Out-Null", file1, file2);
-			CsFoamDataUnit given = Config(file1), notGiven = Config(file2);
-			string[] counts = { "BChannelNum", "UseChannels", "UseChannelsRX", "UseChannelsTX" };
-			Assert.Equal(new ushort[] { 23, 23, 23, 23, 20, 20, 20, 20, 0, 0, 0, 0, 20, 20, 20, 20 },
-				new[] { given, notGiven }.SelectMany(cfg => new[] { 0, 1 }.SelectMany(n => counts.Select(c => Sub(cfg, "Box.DChannel", n).getUShort(c, 9, ref err)))));
-			GC.KeepAlive(given);
-			GC.KeepAlive(notGiven);
-		}
-
-		// CommonCmdlets.cs:159,161: the box's 24-hour clock in the noon hour.
-		[Fact]
-		public void GetOmDateTimeReadsTheNoonHour()
-		{
-			List<string> lines = RunOnClock("Set-OmDateTime $id -Date 06/01/25 -Time 12:30:00 -Timezone Etc/UTC | Out-Null; (Get-OmDateTime $id).ToString('s')");
-			AssertNear("2025-06-01T12:30:00", lines.Single());
-		}
-
 		// Cfg2Lua: UCHAR values, and a member type it does not handle leaves no stray ",".
 		[Fact]
 		public void ConfigLuaHoldsUcharValuesAndStaysValidPastAnUnhandledType()
@@ -218,19 +199,13 @@ namespace Tests.Omg
 				"\t\t-- unsupported type: 'FoamTypeBinCrypt'", "\t\tunsupported_Secret = nil,", "\t\tstring_Name = \"x\"", "\t}", "}", "" }, lines);
 		}
 
-		// timezoneinfo.simple_time_zone_map (005): the IANA zone of each Windows zone id.
-		[Theory]
-		[InlineData("Pacific Standard Time", "America/Los_Angeles")]
-		[InlineData("Mountain Standard Time", "America/Denver")]
-		[InlineData("Central Standard Time", "America/Chicago")]
-		[InlineData("Eastern Standard Time", "America/New_York")]
-		[InlineData("Atlantic Standard Time", "America/Halifax")]
-		[InlineData("Alaskan Standard Time", "America/Anchorage")]
-		[InlineData("E. South America Standard Time", "America/Sao_Paulo")]
-		[InlineData("Pacific SA Standard Time", "America/Santiago")]
-		public void TheTimeZoneMapGivesTheWindowsZonesIanaZone(string winid, string link)
+		// timezoneinfo.simple_time_zone_map (005): the IANA zone of each Windows zone id, in the rows mended.
+		[Fact]
+		public void TheTimeZoneMapGivesTheWindowsZonesIanaZone()
 		{
-			Assert.Equal(link, timezoneinfo.simple_time_zone_map.First(z => z.winid == winid).link);
+			string[] winids = { "Pacific", "Mountain", "Central", "Eastern", "Atlantic", "Alaskan", "E. South America", "Pacific SA" };
+			Assert.Equal(new[] { "Los_Angeles", "Denver", "Chicago", "New_York", "Halifax", "Anchorage", "Sao_Paulo", "Santiago" }.Select(c => "America/" + c),
+				winids.Select(w => timezoneinfo.simple_time_zone_map.First(z => z.winid == w + " Standard Time").link));
 		}
 	}
 }

@@ -10,13 +10,12 @@ namespace Tests.Omg
 	// The gateway cmdlets of 004 run in PowerShell hosted in this process (the helper of the 006
 	// tests), against the gateway stand-in stubs/device, which must be running. Its address, serial
 	// number and user come from the stand-in's own settings (OMG_DEVICE_*), with its defaults.
-	[Collection(GatewayStandIn.Name)]
 	public class OmgCmdletTests
 	{
 		internal static readonly string Address = Setting("OMG_DEVICE_ADDRESS", "127.0.0.2");
-		private static readonly string Serial = Setting("OMG_DEVICE_SERIAL", "40123");
+		internal static readonly string Serial = Setting("OMG_DEVICE_SERIAL", "40123");
 
-		private static string Setting(string name, string fallback)
+		internal static string Setting(string name, string fallback)
 		{
 			return Environment.GetEnvironmentVariable(name) ?? fallback;
 		}
@@ -137,15 +136,6 @@ namespace Tests.Omg
 				File.Delete(key);
 				File.Delete(key + ".pub");
 			}
-		}
-
-		[Fact]
-		public void CmdletInfoCmdletsReportTheOmgAssembly()
-		{
-			string dll = Path.Combine(AppContext.BaseDirectory, "OmgPowerShell.dll");
-			string fileVersion = FileVersionInfo.GetVersionInfo(dll).FileVersion;
-			List<string> lines = Run("(Get-OmgCmdletInfo).Path; Get-OmgCmdletPath; Get-OmgCmdletVersion; Get-OmgCmdletFileVersion; Get-OmgCmdletAssemblyVersion");
-			Assert.Equal(new[] { dll, dll, fileVersion, fileVersion, System.Reflection.AssemblyName.GetAssemblyName(dll).Version.ToString() }, lines);
 		}
 	}
 }

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
@@ -8,20 +7,12 @@ namespace Tests.Omg
 {
 	// Test-OmOutboundCall in PowerShell hosted in this process, against the gateway stand-in
 	// stubs/device and its SIP side sipd.py, which must be running (numbers in its
-	// /etc/omg/sipnumbers: 100 free, 200 busy). Settings as in OmgCmdletTests.
+	// /etc/omg/sipnumbers: 100 free, 200 busy), through OmgCmdletTests.Run.
 	public class OutboundCallTests
 	{
-		private static string Setting(string name, string fallback)
-		{
-			return Environment.GetEnvironmentVariable(name) ?? fallback;
-		}
-
 		private static List<string> Call(string number)
 		{
-			string script = string.Format("param($id, $n) $OmgBroadcastAddress = '{0}'; $OmgUserName = '{1}'; $OmgUserPassword = '{2}'; "
-				+ "$OmgTimeout = [uint32]3000; Test-OmOutboundCall $id $n -LocalIp 127.0.0.1", Setting("OMG_DEVICE_ADDRESS", "127.0.0.2"),
-				Setting("OMG_DEVICE_USER", "admin"), Setting("OMG_DEVICE_PASSWORD", "admin"));
-			return Tests.BelraVel.BelraVelTests.Run(script, Setting("OMG_DEVICE_SERIAL", "40123"), number);
+			return OmgCmdletTests.Run("Test-OmOutboundCall $id $a1 -LocalIp 127.0.0.1", number);
 		}
 
 		private static void Signal(string signal, string pid)
@@ -35,7 +26,7 @@ namespace Tests.Omg
 			Assert.Equal(new[] { "Testcall succeeded" }, Call("100"));
 			Assert.Equal(new[] { "Response 486 received." }, Call("200"));
 			// The SIP side held (SIGSTOP): nothing answers.
-			string pid = File.ReadAllText(Path.Combine(Setting("OMG_DEVICE_DIR", "/var/lib/omgdevice"), "sip.pid")).Trim();
+			string pid = File.ReadAllText(Path.Combine(OmgCmdletTests.Setting("OMG_DEVICE_DIR", "/var/lib/omgdevice"), "sip.pid")).Trim();
 			Signal("-STOP", pid);
 			try
 			{

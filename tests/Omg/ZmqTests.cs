@@ -7,15 +7,10 @@ using Xunit;
 namespace Tests.Omg
 {
 	// The 004 cmdlets over ZeroMQ, discovery of all boxes, interface states, ZeroMQ keys and restart,
-	// in PowerShell hosted in this process, against the running gateway stand-in (stubs/device; its
-	// settings OMG_DEVICE_*, with their defaults). Each test leaves the box as it found it. The
-	// registry stand-in reads a file of this class's own (BRAREMEX_REGISTRY), empty at the start.
-	[Collection(GatewayStandIn.Name)]
+	// through OmgCmdletTests.Run. Each test leaves the box as it found it. The registry stand-in
+	// writes a file of this class's own (BRAREMEX_REGISTRY), empty at the start.
 	public class ZmqTests : IDisposable
 	{
-		private static readonly string Address = Setting("OMG_DEVICE_ADDRESS", "127.0.0.2");
-		private static readonly string Serial = Setting("OMG_DEVICE_SERIAL", "40123");
-
 		// Two interfaces: 1.a (PRI, enabled) and 2.a (BRI, disabled).
 		private const string Config = "(\n STRUCT Box: (\n  STRUCT DChannel: (\n"
 			+ "   STRING IlidSlot: \"1\" ; STRING IlidIndex: \"a\" ; STRING IlidType: \"S2M\" ; BOOL CfgValid: 1 ;\n  ) (\n"
@@ -35,24 +30,11 @@ namespace Tests.Omg
 			File.Delete(registry);
 		}
 
-		private static string Setting(string name, string fallback)
-		{
-			return Environment.GetEnvironmentVariable(name) ?? fallback;
-		}
-
-		// Runs the script with $id (the serial number), $a1, $a2, the session variables pointing the
-		// cmdlets at the stand-in and, with keys, the box's ZeroMQ keys as read over SSH.
+		// OmgCmdletTests.Run, with keys after the box's ZeroMQ keys as read over SSH.
 		private static List<string> Run(bool keys, string script, params object[] args)
 		{
-			string session = string.Format("$OmgBroadcastAddress = '{0}'; $OmgUserName = '{1}'; $OmgUserPassword = '{2}'; $OmgTimeout = [uint32]3000; ",
-				Address, Setting("OMG_DEVICE_USER", "admin"), Setting("OMG_DEVICE_PASSWORD", "admin"));
-			if (keys)
-			{
-				session += "$OmgZmqOmgPublicKey, $OmgZmqUserPublicKey, $OmgZmqUserPrivateKey = Invoke-OmCommand $id "
-					+ "'for f in serverPublic clientPublic clientPrivate; do cat /data/curvekeys/$f; echo; done' -PreferSSH | % { $_ }; ";
-			}
-			return Tests.BelraVel.BelraVelTests.Run("param($id, $a1, $a2) & { " + session + script + " } | % { $_ } | % { \"$_\" }",
-				new object[] { Serial }.Concat(args).ToArray());
+			return OmgCmdletTests.Run((keys ? "$OmgZmqOmgPublicKey, $OmgZmqUserPublicKey, $OmgZmqUserPrivateKey = Invoke-OmCommand $id "
+				+ "'for f in serverPublic clientPublic clientPrivate; do cat /data/curvekeys/$f; echo; done' -PreferSSH | % { $_ }; " : "") + script, args);
 		}
 
 		// Runs the script while the box's /data/config.cfg is Config, with its ISDN state files
@@ -81,10 +63,10 @@ namespace Tests.Omg
 			List<string> lines = Run(false, "$OmgBroadcastAddress = '127.255.255.255'; Get-OmAllBoxes | % { $_ } | % { \"$($_.Name)=$($_.Value)\" }; "
 				+ "Get-OmAllBoxes -FullInfo | % { $_ } | ? IPAddress -eq $a1 | % { $_.IPAddress, $_.Name, $_.Version, $_.Channels, \"[$($_.SerialCode)]\" }; "
 				+ "$OmgBroadcastAddress = '127.77.77.77'; $t = [DateTime]::Now; \"none: $(@(Get-OmAllBoxes | % { $_ }).Count) $(([DateTime]::Now - $t).TotalSeconds -lt 7)\"; "
-				+ "Invoke-OmCommand $a1 'hostname; cat /usr/version' -PreferSSH", Address);
-			Assert.Contains(Serial + "=" + Address, lines);
-			int n = lines.IndexOf(Address);
-			Assert.Equal(new[] { Address, lines[^2], lines[^1], "CHANNELS=2", "[]", "none: 0 True" }, lines.Skip(n).Take(6));
+				+ "Invoke-OmCommand $a1 'hostname; cat /usr/version' -PreferSSH", OmgCmdletTests.Address);
+			Assert.Contains(OmgCmdletTests.Serial + "=" + OmgCmdletTests.Address, lines);
+			int n = lines.IndexOf(OmgCmdletTests.Address);
+			Assert.Equal(new[] { OmgCmdletTests.Address, lines[^2], lines[^1], "CHANNELS=2", "[]", "none: 0 True" }, lines.Skip(n).Take(6));
 		}
 
 		// InterfaceState.cs: over ZeroMQ every B channel was "stopped" (the listing was searched for
@@ -123,27 +105,31 @@ namespace Tests.Omg
 				+ "Invoke-OmCommand $id 'hostname; echo; echo x'";
 			List<string> ssh = Run(false, script);
 			List<string> zmq = Run(true, "$OmgUserPassword = 'wrong'; " + script);
-			Assert.Equal(new[] { "2.4.1", "False", "SIP_UDP_PORT=5066", Setting("OMG_DEVICE_HOSTNAME", "omgate"), "", "x" }, ssh);
+			Assert.Equal(new[] { "2.4.1", "False", "SIP_UDP_PORT=5066", OmgCmdletTests.Setting("OMG_DEVICE_HOSTNAME", "omgate"), "", "x" }, ssh);
 			Assert.Equal(ssh, zmq);
 			Assert.Contains(Run(true, "$OmgUserPassword = 'wrong'; Get-OmVersion $id -PreferSSH"), l => l.Contains("SshAuthenticationException"));
+			// No box answers: no address to connect to, said at once.
+			Assert.Equal(new[] { "System.InvalidOperationException: no connection to gateway", "True" },
+				Run(true, "$t = [DateTime]::Now; Get-OmVersion 99999 -Timeout 1000; ([DateTime]::Now - $t).TotalSeconds -lt 10").Select(l => l.Split('\n')[0]));
 		}
 
 		[Fact]
-		public void ExportOmZmqKeysMakesNewKeysAndSavedKeysAreTheDefaults()
+		public void ExportOmZmqKeysMakesNewKeysAndSavesThemForOtherPrograms()
 		{
 			List<string> old = Run(false, "Invoke-OmCommand $id 'for f in serverPublic serverPrivate clientPublic clientPrivate; do cat /data/curvekeys/$f; echo; done'");
 			try
 			{
-				List<string> lines = Run(false, "Export-OmZmqKeys $id | % { $_ } | % Value; Export-OmZmqKeys $id -Save | % { $_ } | % Value; "
+				// The saved keys are stale once the second call makes new ones; the cmdlets do not take them.
+				List<string> lines = Run(false, "Export-OmZmqKeys $id -Save | % { $_ } | % Value; Export-OmZmqKeys $id | % { $_ } | % Value; "
 					+ "Invoke-OmCommand $id 'for f in serverPublic clientPublic clientPrivate; do cat /data/curvekeys/$f; echo; done'; "
-					+ "$OmgUserPassword = 'wrong'; Invoke-OmCommand $id hostname");
+					+ "Invoke-OmCommand $id hostname");
 				Assert.Equal(10, lines.Count);
 				Assert.NotEqual(lines.Take(3), lines.Skip(3).Take(3));
 				Assert.Equal(lines.Skip(3).Take(3), lines.Skip(6).Take(3));
 				Assert.DoesNotContain(old[0], lines);
-				Assert.Equal(new[] { "[HKEY_LOCAL_MACHINE\\SOFTWARE\\Priroza\\SBA]", "zmqpublickey=" + lines[3], "zmquserpublickey=" + lines[4], "zmquserprivatekey=" + lines[5] },
+				Assert.Equal(new[] { "[HKEY_LOCAL_MACHINE\\SOFTWARE\\Priroza\\SBA]", "zmqpublickey=" + lines[0], "zmquserpublickey=" + lines[1], "zmquserprivatekey=" + lines[2] },
 					File.ReadAllLines(registry));
-				Assert.Equal(Setting("OMG_DEVICE_HOSTNAME", "omgate"), lines[9]);
+				Assert.Equal(OmgCmdletTests.Setting("OMG_DEVICE_HOSTNAME", "omgate"), lines[9]);
 			}
 			finally
 			{
@@ -184,15 +170,7 @@ namespace Tests.Omg
 		{
 			List<string> lines = Run(false, "Get-OmIpAddress $id | Out-Null; $old = [ZendaBex.Omg]::g_omg; Restart-OmGate $id -Wait; "
 				+ "[object]::ReferenceEquals($old, [ZendaBex.Omg]::g_omg); [ZendaBex.Omg]::g_omg.OmgFound; Invoke-OmCommand $id hostname");
-			Assert.Equal(new[] { "reconnected to OMG", "False", "True", Setting("OMG_DEVICE_HOSTNAME", "omgate") }, lines);
+			Assert.Equal(new[] { "reconnected to OMG", "False", "True", OmgCmdletTests.Setting("OMG_DEVICE_HOSTNAME", "omgate") }, lines);
 		}
-	}
-
-	// The tests that talk to the gateway stand-in share its state and Omg's shared connection, so
-	// they run one after the other.
-	[CollectionDefinition(Name)]
-	public class GatewayStandIn
-	{
-		public const string Name = "gateway stand-in";
 	}
 }

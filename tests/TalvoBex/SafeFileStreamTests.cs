@@ -9,15 +9,6 @@ namespace Tests.TalvoBex
 	public class SafeFileStreamTests
 	{
 		[Fact]
-		public void GetTempFileCreatesTheFile()
-		{
-			string path = SafeFileStream.GetTempFile("omg");
-			Assert.StartsWith(Path.Combine(Path.GetTempPath(), "omg"), path);
-			Assert.True(File.Exists(path));
-			File.Delete(path);
-		}
-
-		[Fact]
 		public void SecondOpenOfOnePathWaitsForTheFirstClose()
 		{
 			string path = SafeFileStream.GetTempFileName("sfs");

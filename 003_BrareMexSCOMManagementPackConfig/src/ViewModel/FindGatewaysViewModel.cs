@@ -56,12 +56,6 @@ namespace BrareMex.SCOM.ManagementPack.ConfigurationProgram.ViewModel
             }
         }
 
-        private RelayCommand m_cmdSearch;
-        public RelayCommand SearchCommand
-        {
-            get { return m_cmdSearch ?? (m_cmdSearch = new RelayCommand(FindGateways)); }
-        }
-
         private RelayCommand<Window> m_cmdOK;
         /// <summary>
         /// Closes the dialog; its result is true only when a gateway is chosen.
@@ -89,11 +83,6 @@ namespace BrareMex.SCOM.ManagementPack.ConfigurationProgram.ViewModel
                         p.DialogResult = false;
                 }));
             }
-        }
-
-        public override void Cleanup()
-        {
-            base.Cleanup();
         }
 
         /// <summary>
