@@ -45,7 +45,6 @@ namespace ZendaBex
         // A command over SSH or ZeroMQ may run this long before its answer is given up.
         private const int CommandTimeout = 60000;
 
-
         public string m_sIdentity;
         public List<Omg> list = new List<Omg>();
 
