@@ -114,7 +114,16 @@ namespace TalvoBex
 			// Blocks until no other holder remains, so every Open must be paired with Close or
 			// Dispose.
 			(m_mutex ?? (WaitHandle)m_semaphore).WaitOne();
-			m_stream = File.Open(m_path, m_fileMode, m_fileAccess, m_fileShare);
+			try
+			{
+				m_stream = File.Open(m_path, m_fileMode, m_fileAccess, m_fileShare);
+			}
+			catch
+			{
+				// A failed open gives the count back, so later opens of the path do not block.
+				if (m_mutex != null) m_mutex.ReleaseMutex(); else m_semaphore.Release();
+				throw;
+			}
 		}
 
 		public bool TryOpen(TimeSpan span)
@@ -127,7 +136,15 @@ namespace TalvoBex
 			// never took.
 			if ((m_mutex ?? (WaitHandle)m_semaphore).WaitOne(span))
 			{
-				m_stream = File.Open(m_path, m_fileMode, m_fileAccess, m_fileShare);
+				try
+				{
+					m_stream = File.Open(m_path, m_fileMode, m_fileAccess, m_fileShare);
+				}
+				catch
+				{
+					if (m_mutex != null) m_mutex.ReleaseMutex(); else m_semaphore.Release();
+					throw;
+				}
 				return true;
 			}
 			return false;

@@ -99,6 +99,16 @@ namespace System.ServiceProcess
 			State = ServiceControllerStatus.Stopped;
 		}
 
+		// Stop and Start take effect at once here, so the state either is the one asked for or
+		// never becomes it.
+		public void WaitForStatus(ServiceControllerStatus desiredStatus, TimeSpan timeout)
+		{
+			if (State != desiredStatus)
+			{
+				throw new TimeoutException("Time out has expired and the operation has not been completed.");
+			}
+		}
+
 		public void Start()
 		{
 			if (State != ServiceControllerStatus.Stopped)

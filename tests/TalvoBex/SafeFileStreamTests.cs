@@ -22,6 +22,21 @@ namespace Tests.TalvoBex
 			File.Delete(path);
 		}
 
+		// An open that throws gives its lock back: Open and TryOpen both fail here, and the path
+		// is still free for the next opener.
+		[Fact]
+		public void FailedOpenLeavesThePathFree()
+		{
+			string path = SafeFileStream.GetTempFile("sfs");
+			using (SafeFileStream sfs = new SafeFileStream(path, FileMode.CreateNew, FileAccess.Write, FileShare.ReadWrite))
+			{
+				Assert.Throws<IOException>(() => sfs.Open());
+				Assert.Throws<IOException>(() => sfs.TryOpen(TimeSpan.FromSeconds(1)));
+				Assert.True(TryOpenOnOtherThread(path));
+			}
+			File.Delete(path);
+		}
+
 		// Another thread stands for another process: the lock is not re-entered.
 		private static bool TryOpenOnOtherThread(string path)
 		{

@@ -82,6 +82,8 @@ namespace BelraVel
                         && service.CanStop)
                     {
                         service.Stop();
+                        // Start fails while the service is still stopping.
+                        service.WaitForStatus(ServiceControllerStatus.Stopped, TimeSpan.FromSeconds(25));
                     }
                     service.Start();
                     break;
