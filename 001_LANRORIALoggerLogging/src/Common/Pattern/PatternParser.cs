@@ -187,10 +187,10 @@ namespace LANRORIA.Logger.Logging.Common.Pattern
                 return new Token[] {EMPTY_TEXT_TOKEN};
             }
             // replace plain line feeds with carriage return + line feed
-            text = text.Replace(NEW_LINE_CHAR, NEW_LINE);
+            text = text.Replace(NEW_LINE, NEW_LINE_CHAR).Replace(NEW_LINE_CHAR, NEW_LINE);
 
             // The length is taken after the line-feed replacement, so it matches the text that is
-            // actually scanned. A "\r\n" already in the input becomes "\r\r\n".
+            // actually scanned. A "\r\n" already in the input stays "\r\n".
             int length = text.Length;
             if (length == 0)
             {
@@ -320,10 +320,9 @@ namespace LANRORIA.Logger.Logging.Common.Pattern
                 }
                 else if (parenthesisPosition < colonPosition)
                 {
-                    // Cutting the first colon-separated segment at the '(' is equivalent to
-                    // text.Substring(0, parenthesisPosition), because the '(' comes before any
-                    // colon here.
-                    tokenName = text.Split(':')[0].Substring(0, parenthesisPosition);
+                    // The name is everything before the '('. A colon in it, as in "a:b(c):d",
+                    // makes an unknown name, so the braces stay literal text.
+                    tokenName = text.Substring(0, parenthesisPosition);
                     int closeParenthesisPosition = text.LastIndexOf(')');
                     if (closeParenthesisPosition > parenthesisPosition + 1)
                     {
