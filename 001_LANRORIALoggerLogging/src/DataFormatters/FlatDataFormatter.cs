@@ -496,7 +496,7 @@ namespace LANRORIA.Logger.Logging.DataFormatters
 
                     // When sorting is on, the sorted copy from DataFormatter.Sort is written, not
                     // the array itself; when it is off, the elements are read with GetValue in
-                    // index order. That only walks a single-dimension array correctly.
+                    // index order, a multi-dimensional array from a flat copy in row order.
                     if (this.isListSortingEnabled)
                     {
                         Object[] list = DataFormatter.Sort(a);
@@ -535,6 +535,10 @@ namespace LANRORIA.Logger.Logging.DataFormatters
                     }
                     else
                     {
+                        if (a.Rank > 1)
+                        {
+                            a = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Cast<Object>(a));
+                        }
                         if (a.Length > 0)
                         {
                             element = a.GetValue(0);
@@ -1100,6 +1104,10 @@ namespace LANRORIA.Logger.Logging.DataFormatters
                     }
                     else
                     {
+                        if (a.Rank > 1)
+                        {
+                            a = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Cast<Object>(a));
+                        }
                         if (a.Length > 0)
                         {
                             element = a.GetValue(0);

@@ -324,8 +324,8 @@ namespace LANRORIA.Logger.Logging.DataFormatters
 					// indented 6 spaces and the end tag 3.
 					++depth;
 					Array array = (Array)data;
-					for(int i = 0; i < array.Length; ++i)
-						FormatData(array.GetValue(i), sb, depth, valueStartTag, valueEndTag);
+					foreach (object element in array)
+						FormatData(element, sb, depth, valueStartTag, valueEndTag);
 
 					if (xmlFormatOptions.IsIndentationEnabled)
 					{
