@@ -52,11 +52,12 @@ namespace LANRORIA.Logger.Logging.EventFormatters
            StringBuilder sb = new StringBuilder(this.bufferSize);
             Token token;
 
-            // The tokens array is read once per iteration, so a concurrent Pattern set swaps in
-            // the whole new array rather than changing this one partway through.
-            for (int index = 0; index < this.tokens.Length; index++)
+            // The tokens array is read once, so a concurrent Pattern set swaps in the whole new
+            // array for the next call rather than changing this one partway through.
+            Token[] tokens = this.tokens;
+            for (int index = 0; index < tokens.Length; index++)
             {
-                token = this.tokens[index];
+                token = tokens[index];
 
                 switch (token.Type)
                 {
