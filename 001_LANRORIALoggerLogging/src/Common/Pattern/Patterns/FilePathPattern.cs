@@ -181,9 +181,8 @@ namespace LANRORIA.Logger.Logging.Common.Pattern.Patterns
                 switch (token.Type)
                 {
                     case TokenType.Text:
-                        // Unlike the string overload, text and property tokens do not reset
-                        // sawSeparator here, so the separator dedup spans across them.
                         sb.Append(token.Text);
+                        sawSeparator = false;
                         break;
                     case TokenType.Separator:
                         if (!sawSeparator)
@@ -207,6 +206,7 @@ namespace LANRORIA.Logger.Logging.Common.Pattern.Patterns
                     case TokenType.ContextProperty:
                     case TokenType.EventProperty:
                         sb.Append(EscapeToken(token.Format(e)));
+                        sawSeparator = false;
                         break;
                 }
             }
