@@ -235,7 +235,7 @@ namespace LANRORIA.Logger.Logging.EventFormatters
 				{
 					// The data formatter gets the same options, and every tag is rebuilt, because
 					// element and attribute names are derived from the options.
-					this.xmlFormatOptions = value;
+					this.xmlFormatOptions = value.Copy();
 					((LANRORIA.Logger.Logging.DataFormatters.XMLDataFormatter)(this.dataFormatter)).XMLFormatOptions = value;
 					Initialize();
 				}
