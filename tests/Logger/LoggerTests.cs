@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Threading;
 using System.Xml.Linq;
 using LANRORIA.Logger.Logging;
 using LANRORIA.Logger.Logging.DataFormatters;
@@ -89,6 +91,46 @@ namespace Tests.Logging
 			PatternEventFormatter f = new PatternEventFormatter("{message}");
 			f.Suffix = ";";
 			Assert.Equal("hi;", f.Format(new Event(Level.Info, null, null, null, "hi", null, null)));
+		}
+
+		[Fact]
+		public void PatternEventFormatter_KeepsBracesWithColonBeforeParenthesisAsText()
+		{
+			PatternEventFormatter f = new PatternEventFormatter("{message:x(y):5l}{message}");
+			Assert.Equal("{message:x(y):5l}hi", f.Format(new Event(Level.Info, null, null, null, "hi", null, null)));
+		}
+
+		[Fact]
+		public void DataFormatters_FormatTwoDimensionalArray()
+		{
+			int[,] data = { { 1, 2 }, { 3, 4 } };
+			Assert.Equal("[1, 2, 3, 4]", new FlatDataFormatter().Format(data));
+			Assert.Equal("[[1, 2, 3, 4]]", new FlatDataFormatter().Format(new object[] { data }));
+			Assert.Equal(4, XElement.Parse(new XMLDataFormatter().Format(data)).Elements("value").Count());
+		}
+
+		[Fact]
+		public void PatternEventFormatter_FormatsWholePatternWhilePatternIsSet()
+		{
+			PatternEventFormatter f = new PatternEventFormatter("{message}");
+			Event e = new Event(Level.Info, null, null, null, "m", null, null);
+			string longPattern = string.Concat(Enumerable.Repeat("{message}", 200));
+			bool done = false;
+			Thread setter = new Thread(() => { while (!Volatile.Read(ref done)) { f.Pattern = longPattern; f.Pattern = "{message}"; } });
+			setter.Start();
+			try
+			{
+				for (DateTime end = DateTime.Now.AddSeconds(1); DateTime.Now < end; )
+				{
+					string s = f.Format(e);
+					Assert.True(s == "m" || s == new string('m', 200), s);
+				}
+			}
+			finally
+			{
+				Volatile.Write(ref done, true);
+				setter.Join();
+			}
 		}
 
 		[Fact]
