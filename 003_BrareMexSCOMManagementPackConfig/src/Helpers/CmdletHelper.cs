@@ -269,7 +269,7 @@ namespace BrareMex.SCOM.ManagementPack.ConfigurationProgram.Helpers
                 {
                     results.Clear();
                 }
-                currentPipelineOmg.Dispose();
+                currentPipelineOmg?.Dispose();
             }
             currentPipelineOmg = null;
             if (currentRunspaceOmg != null)

@@ -378,15 +378,15 @@ namespace BrareMex.SCOM.ManagementPack.ConfigurationProgram.Model
 
         /// <summary>
         /// Hashes Identity case-insensitively under the current culture, matching the
-        /// case-insensitive comparison in Equals. A blank Identity falls back to the per-instance
-        /// hash. Identity is mutable, so changing it while the gateway is a dictionary key or set
-        /// member changes its hash.
+        /// case-insensitive comparison in Equals. A blank Identity hashes to 0, as blank Identities
+        /// may be equal. Identity is mutable, so changing it while the gateway is a dictionary key
+        /// or set member changes its hash.
         /// </summary>
         public override int GetHashCode()
         {
             if (!string.IsNullOrWhiteSpace(this.Identity))
                 return StringComparer.CurrentCultureIgnoreCase.GetHashCode(this.Identity);
-            return base.GetHashCode();
+            return 0;
         }
 
         /// <summary>
