@@ -278,7 +278,7 @@ namespace BrareMex.SCOM.ManagementPack.ConfigurationProgram.ViewModel
                     {
                         if (value == true)
                         {
-                            DispatcherTimer t = new DispatcherTimer();
+                            DispatcherTimer t = new DispatcherTimer(DispatcherPriority.Background, System.Windows.Application.Current.Dispatcher);
                             // The auto-close delay is read once, when the popup opens: 10 seconds
                             // if the button is shown, otherwise 5. Callers must set
                             // PopupButtonVisible before PopupWindowOpen, or the delay uses the old
@@ -376,11 +376,9 @@ namespace BrareMex.SCOM.ManagementPack.ConfigurationProgram.ViewModel
                     ?? (m_cmdOK = new RelayCommand<Window>(
                                           p =>
                                           {
-                                              // OK handles its own exceptions, so the dialog still
-                                              // closes with DialogResult true even when saving
-                                              // failed.
-                                              OK();
-                                              if (p != null)
+                                              // OK handles its own exceptions; the dialog closes
+                                              // with DialogResult true only when saving succeeded.
+                                              if (OK() && p != null)
                                                   p.DialogResult = true;
                                           }));
             }
@@ -527,7 +525,7 @@ namespace BrareMex.SCOM.ManagementPack.ConfigurationProgram.ViewModel
 
         #region Internal Methods
 
-        internal void OK()
+        internal bool OK()
         {
             try
             {
@@ -553,12 +551,18 @@ namespace BrareMex.SCOM.ManagementPack.ConfigurationProgram.ViewModel
                 OGatewayList.BackupSettingsFiles();
                 OGatewayList.SaveAsFile();
                 // The refresh message is sent only after a successful save. On any exception the
-                // rest is skipped and the error goes to Helper.WriteOutput.
+                // rest is skipped, the error goes to Helper.WriteOutput and is shown in the popup.
                 GenericAppMessage.Send(null, MessageType.GatewaysRefresh);
+                return true;
             }
             catch (Exception oEx)
             {
                 Helper.WriteOutput(oEx);
+                this.PopupMessage = "Save failed with Error:";
+                this.PopupSubMessage = oEx.Message;
+                this.PopupButtonVisible = true;
+                this.PopupWindowOpen = true;
+                return false;
             }
         }
 

@@ -375,7 +375,7 @@ namespace BrareMex.SCOM.ManagementPack.ConfigurationProgram.ViewModel
                     if (String.IsNullOrWhiteSpace(sIdentityFilter) == false)
                     {
                         // Construct the regex for matching the identity
-                        Regex likeRegexObj = new Regex(String.Format(@"{0}", sIdentityFilter));
+                        Regex likeRegexObj = new Regex(String.Format(@"{0}", Regex.Escape(sIdentityFilter)));
 
                         GatewayListDisplay = new ObservableCollection<Gateway>();
                         foreach (Gateway gat in GatewayList)

@@ -151,7 +151,7 @@ namespace BrareMex.SCOM.ManagementPack.ConfigurationProgram.ViewModel
                 {
                     using (Process proc1 = new Process())
                     {
-                        ProcessStartInfo psi1 = new ProcessStartInfo(sPath, objLog.Path);
+                        ProcessStartInfo psi1 = new ProcessStartInfo(sPath, new[] { objLog.Path });
                         proc1.StartInfo = psi1;
                         proc1.EnableRaisingEvents = true;
                         try
@@ -179,15 +179,15 @@ namespace BrareMex.SCOM.ManagementPack.ConfigurationProgram.ViewModel
                 // false, or when Start throws.
                 using (Process proc2 = new Process())
                 {
-                    ProcessStartInfo psi2 = new ProcessStartInfo("notepad.exe", objLog.Path);
+                    ProcessStartInfo psi2 = new ProcessStartInfo("notepad.exe", new[] { objLog.Path });
                     proc2.StartInfo = psi2;
                     proc2.EnableRaisingEvents = true;
 
                     try
                     {
                         Helper.WriteOutput("Logs: " + psi2.FileName);
-                        // The log path is passed unquoted as the argument, so a path containing
-                        // spaces reaches the program split into parts.
+                        // The log path is passed as one argument, so a path containing spaces
+                        // reaches the program whole.
                         if (proc2.Start())
                             proc2.WaitForExit(2000);
                         else

@@ -72,18 +72,29 @@ namespace BrareMex.SCOM.ManagementPack.ConfigurationProgram.ViewModel
                 }
                 catch
                 {
+                    CloseWaitScreen.Send();
                 }
             }
         }
 
         /// <summary>
-        /// Neither call waits for a target status. The fixed 2000 ms pause gives the service time
-        /// to leave StopPending before Start is requested.
+        /// While the service is in StopPending, Start waits for Stopped, at most 30 seconds, so that
+        /// it is not requested while the service is still stopping.
         /// </summary>
         public void RestartService()
         {
             StopService();
-            Thread.Sleep(2000);
+            try
+            {
+                using (ServiceController service = new ServiceController("HealthService"))
+                {
+                    if (service.Status == ServiceControllerStatus.StopPending)
+                        service.WaitForStatus(ServiceControllerStatus.Stopped, TimeSpan.FromSeconds(30));
+                }
+            }
+            catch
+            {
+            }
             StartService();
         }
 
