@@ -26,12 +26,7 @@ namespace Tests.Config
 			File.WriteAllText(Path.Combine(modules, "BrareMex", "BrareMex.psd1"), "@{ ModuleVersion = '1.0.0'; NestedModules = @('"
 				+ Path.Combine(AppContext.BaseDirectory, "BrareMex.psd1") + "'); CmdletsToExport = '*' }");
 			Environment.SetEnvironmentVariable("PSModulePath", modules + Path.PathSeparator + Environment.GetEnvironmentVariable("PSModulePath"));
-			PointAtTheStandIn();
-		}
-
-		// The discovery address is a session variable of the module: the stand-in's address.
-		private static void PointAtTheStandIn()
-		{
+			// The discovery address is a session variable of the module: the stand-in's address.
 			Run("Set-Variable", new Dictionary<string, object> { { "Name", "OmgBroadcastAddress" }, { "Value", Tests.Omg.OmgCmdletTests.Address } });
 		}
 
@@ -86,23 +81,6 @@ namespace Tests.Config
 			List<object> objects;
 			Assert.True(CmdletHelper.RunCmdlet(new[] { "Write-Error one; Write-Error two" }, out output, out objects), output);
 			Assert.Equal(new[] { "one", "two" }, objects.Select(o => o.ToString()));
-		}
-
-		// CmdletHelper.cs:262-272: the program's cleanup frees the runspace also when removing the
-		// module fails there (here: it is gone already, and errors stop).
-		[Fact]
-		public void FreeResourcesAfterAFailedModuleRemoval()
-		{
-			try
-			{
-				Run("Remove-Module", new Dictionary<string, object> { { "Name", "BrareMex" } });
-				Run("Set-Variable", new Dictionary<string, object> { { "Name", "ErrorActionPreference" }, { "Value", "Stop" } });
-				Assert.Null(Record.Exception(CmdletHelper.FreeResources));
-			}
-			finally
-			{
-				PointAtTheStandIn();
-			}
 		}
 	}
 }

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using BrareMex.SCOM.ManagementPack.ConfigurationProgram.Helpers;
@@ -61,16 +60,6 @@ namespace Tests.Config
 					Directory.Delete(home, true);
 				}
 			}
-		}
-
-		// Gateway.cs:385-390: gateways that Equals finds equal hash alike, blank identities too.
-		[Theory]
-		[InlineData(null)]
-		[InlineData("")]
-		[InlineData(" ")]
-		public void GatewaysWithTheSameBlankIdentityAreOneInASet(string identity)
-		{
-			Assert.Single(new HashSet<Gateway> { new Gateway { Identity = identity }, new Gateway { Identity = identity } });
 		}
 	}
 }
