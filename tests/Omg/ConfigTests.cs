@@ -199,6 +199,18 @@ namespace Tests.Omg
 				"\t\t-- unsupported type: 'FoamTypeBinCrypt'", "\t\tunsupported_Secret = nil,", "\t\tstring_Name = \"x\"", "\t}", "}", "" }, lines);
 		}
 
+		// Cfg2Lua.cs: under a culture with a decimal comma numbers keep their '.', chars and strings are
+		// escaped, and short arrays hold numbers.
+		[Fact]
+		public void ConfigLuaWritesNumbersAndEscapesUnderAnyCulture()
+		{
+			File.WriteAllText(file1, "( STRUCT Box: ( DOUBLE Gain: 1.5 ; FLOAT Levels: 0.25 2.5 ; CHAR Marks: \"\\\"\" \"\\\\\" ; SHORT Offsets: -1 2 ; STRING Text: \"a\\nb\\r\" ; ) ; )\n");
+			List<string> lines = RunOnConfig("[cultureinfo]::CurrentCulture = 'de-DE'; Restore-OmGateConfiguration $id $a1 | Out-Null; Invoke-OmCommand $id 'cat /data/config.lua'", file1);
+			Assert.Equal(new[] { "config = {", "\tstruct_Box = {", "\t\tdouble_Gain = 1.5,", "\t\tfloat_Levels = {", "\t\t\t[1] = 0.25,", "\t\t\t[2] = 2.5", "\t\t},",
+				"\t\tchar_Marks = {", "\t\t\t[1] = \"\\\"\",", "\t\t\t[2] = \"\\\\\"", "\t\t},", "\t\tshort_Offsets = {", "\t\t\t[1] = -1,", "\t\t\t[2] = 2", "\t\t},",
+				"\t\tstring_Text = \"a\\nb\\r\"", "\t}", "}", "" }, lines);
+		}
+
 		// timezoneinfo.simple_time_zone_map (005): the IANA zone of each Windows zone id, in the rows mended.
 		[Fact]
 		public void TheTimeZoneMapGivesTheWindowsZonesIanaZone()

@@ -70,11 +70,11 @@ namespace Tests.Omg
 		}
 
 		// InterfaceState.cs: over ZeroMQ every B channel was "stopped" (the listing was searched for
-		// the channel's name instead of its state file's).
+		// the channel's name instead of its state file's), and only the last channel's call was counted.
 		[Fact]
 		public void InterfaceCmdletsGiveTheSameStatesOverZeroMqAndSsh()
 		{
-			string calls = "% { $_ } | % { \"$($_.Interface) $($_.State) \" + (($_.ChannelStates | % State | ? { $_ -ne 'stopped' }) -join ',') }";
+			string calls = "% { $_ } | % { \"$($_.Interface) $($_.State) $($_.CallCount) \" + (($_.ChannelStates | % State | ? { $_ -ne 'stopped' }) -join ',') }";
 			string script = "Write-OmFile $id $a1 /tmp/BChannelState-1.a-B2-S2M-2 | Out-Null; ";
 			foreach (string ssh in new[] { "", " -PreferSSH" })
 			{
@@ -87,7 +87,7 @@ namespace Tests.Omg
 			{
 				File.WriteAllText(state, "channel=\"1.a/B2/S2M/2\" --error=\"connected\"");
 				List<string> lines = WithConfig(true, script, state);
-				string[] expected = { "1.a-PRI L1UPL2UP 30", "2.a-BRI disabled 2", "1.a-PRI L1UPL2UP connected", "2.a-BRI disabled ",
+				string[] expected = { "1.a-PRI L1UPL2UP 30", "2.a-BRI disabled 2", "1.a-PRI L1UPL2UP 1 connected", "2.a-BRI disabled 0 ",
 					"1.a-PRI 1.a/B1/S2M/1 1.a/B30/S2M/30", "2.a-BRI 2.a/B1/S0/1 2.a/B2/S0/2" };
 				Assert.Equal(expected.Concat(expected), lines);
 			}

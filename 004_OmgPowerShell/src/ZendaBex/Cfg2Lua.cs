@@ -1,5 +1,6 @@
 using foam_cswrapper;
 using System;
+using System.Globalization;
 using System.Text;
 using System.Web.Script.Serialization;
 
@@ -20,20 +21,21 @@ namespace ZendaBex
 
         /// <summary>
         /// Backslashes are doubled first; doing it after the quote replacements would also double
-        /// the backslashes those add. Example: a"b\c becomes a\"b\\c.
+        /// the backslashes those add. Example: a"b\c becomes a\"b\\c. Line breaks become \n and \r.
         /// </summary>
         private static string EscapeCharacters(string s0)
         {
-            return s0.Replace("\\", "\\\\").Replace("\"", "\\\"").Replace("'", "\\'");
+            return s0.Replace("\\", "\\\\").Replace("\"", "\\\"").Replace("'", "\\'").Replace("\n", "\\n").Replace("\r", "\\r");
         }
 
         /// <summary>
         /// All output goes through string.Format, so literal braces in format strings are written
-        /// doubled, as "{{" for "{", even when no arguments are passed.
+        /// doubled, as "{{" for "{", even when no arguments are passed. Numbers are written in the
+        /// invariant culture, so a fraction always has a '.'.
         /// </summary>
         static private void Flush(string format, params object[] args)
         {
-            luaStringBuilder.Append(string.Format(format, args));
+            luaStringBuilder.Append(string.Format(CultureInfo.InvariantCulture, format, args));
         }
 
         public byte[] luaBytes()
@@ -156,7 +158,7 @@ namespace ZendaBex
                             if (numMembers == 1)
                             {
                                 cData = hData.getChar(subname, ' ', ref iRes);
-                                Flush("char_{0} = \"{1}\"", subname, cData);
+                                Flush("char_{0} = \"{1}\"", subname, EscapeCharacters(cData.ToString()));
                             }
                             else
                             {
@@ -173,7 +175,7 @@ namespace ZendaBex
                                         Flush("\t");
 
                                     cData = hData.getChar(subname, ' ', ref iRes, j);
-                                    Flush("[{0}] = \"{1}\"", j + 1, cData);
+                                    Flush("[{0}] = \"{1}\"", j + 1, EscapeCharacters(cData.ToString()));
                                 };
                                 iLevel--;
                                 Flush("\n");
@@ -244,7 +246,7 @@ namespace ZendaBex
                                         Flush("\t");
 
                                     sData = hData.getShort(subname, 0, ref iRes, j);
-                                    Flush("[{0}] = \"{1}\"", j + 1, sData);
+                                    Flush("[{0}] = {1}", j + 1, sData);
                                 };
                                 iLevel--;
                                 Flush("\n");

@@ -63,6 +63,7 @@ namespace ZendaBex
                     {
                         if (ifs.Channels != null)
                         {
+                            bool recounted = false;
                             foreach(string channel in ifs.Channels)
                             {
                                 // replace / with -
@@ -84,9 +85,13 @@ namespace ZendaBex
                                     string lines = omg.ScpReadTextFile("/tmp/", string.Format("BChannelState-{0}", tmpfile), false);
                                     if (!string.IsNullOrEmpty(lines))
                                     {
-                                        // CallCount from getstates is reset here and counted again
-                                        // from the channel files for this interface.
-                                        ifs.CallCount = 0;
+                                        // CallCount from getstates is reset at the first such file
+                                        // and counted again from the channel files for this interface.
+                                        if (!recounted)
+                                        {
+                                            ifs.CallCount = 0;
+                                            recounted = true;
+                                        }
 
                                         // The file holds entries separated by " --", each shaped
                                         // like key="value".
