@@ -18,19 +18,20 @@ namespace Tests.Syslog
             server.MessageReceived += (sender, socket, m) => got.Add(socket.ProtocolType + " " + m.SyslogMsgType + " " + m.MSG);
             server.StartSyslogListener("127.0.0.1", 0);
 
-            // TCP: two messages and the start of a third in one write, its end in a later write
+            // TCP: two messages with a blank line between and the start of a third in one write,
+            // its end in a later write that fills the read buffer up to its last byte
             using var tcp = new TcpClient("127.0.0.1", server.Port);
-            tcp.GetStream().Write(Encoding.ASCII.GetBytes("<165>1 - host app - - - t1\n<13>Oct 11 22:14:15 host app: t2\n<165>1 - host"));
+            tcp.GetStream().Write(Encoding.ASCII.GetBytes("<165>1 - host app - - - t1\n\n<13>Oct 11 22:14:15 host app: t2\n<165>1 - host"));
             var all = Take(got, 2);
-            tcp.GetStream().Write(Encoding.ASCII.GetBytes(" app - - - t3\n"));
+            tcp.GetStream().Write(Encoding.ASCII.GetBytes(" app - - - t\n"));
 
-            // UDP: one datagram is one message, no trailing LF; a bad datagram first must not stop the rest
+            // UDP: one datagram is one message, no trailing LF; an empty or bad datagram first must not stop the rest
             using var udp = new UdpClient();
-            foreach (var d in new[] { "msg\nxyz", "<165>1 2003-10-11T22:14:15.003Z host app - - - u1", "<13>Oct 11 22:14:15 host app: u2" })
+            foreach (var d in new[] { "", "msg\nxyz", "<165>1 2003-10-11T22:14:15.003Z host app - - - u1", "<13>Oct 11 22:14:15 host app: u2" })
                 udp.Send(Encoding.ASCII.GetBytes(d), "127.0.0.1", server.Port);
 
             all = all.Concat(Take(got, 3)).OrderBy(s => s).ToArray();
-            Assert.Equal(new[] { "Tcp RFC3164_BSD app: t2", "Tcp RFC5424 t1", "Tcp RFC5424 t3", "Udp RFC3164_BSD app: u2", "Udp RFC5424 u1" }, all);
+            Assert.Equal(new[] { "Tcp RFC3164_BSD app: t2", "Tcp RFC5424 t", "Tcp RFC5424 t1", "Udp RFC3164_BSD app: u2", "Udp RFC5424 u1" }, all);
 
             // the sender closes: the server closes its end too (read gives 0, not a timeout)
             tcp.Client.Shutdown(SocketShutdown.Send);
@@ -55,9 +56,9 @@ namespace Tests.Syslog
         [Fact]
         public void Rfc5424KeepsStructuredData()
         {
-            var m = (SyslogMessage_rfc5424)SyslogMessage.FromBytes(Encoding.ASCII.GetBytes("<165>1 - host app - - [a x=\"1\" e=\"\" z=\"v\"][b y=\"2\"]"));
-            Assert.Equal("[a x=\"1\" e=\"\" z=\"v\"][b y=\"2\"]", m.STRUCTUREDDATA);
-            Assert.Equal(new[] { "a", "b" }, m.StructuredData.Select(e => e.Id));
+            var m = (SyslogMessage_rfc5424)SyslogMessage.FromBytes(Encoding.ASCII.GetBytes("<165>1 - host app - - [a x=\"1\" e=\"\" z=\"v\"][b y=\"2\"][c]"));
+            Assert.Equal("[a x=\"1\" e=\"\" z=\"v\"][b y=\"2\"][c]", m.STRUCTUREDDATA);
+            Assert.Equal(new[] { "a", "b", "c" }, m.StructuredData.Select(e => e.Id));
             Assert.Equal(new[] { "1", "", "v" }, m.StructuredData[0].Parameters.Select(p => p.Value));
         }
     }

@@ -297,6 +297,9 @@ namespace BrareMex.Syslog.syslog_cs
                 }
                 catch (Exception ex)
                 {
+                    // a client that could not be taken: again for next client, while still listening
+                    if (srv.m_tcp?.Server?.IsBound ?? false)
+                        srv.m_tcp.BeginAcceptTcpClient(new AsyncCallback(srv.OnSyslogTcpAccept), srv);
                 }
             }
         }
@@ -382,7 +385,7 @@ namespace BrareMex.Syslog.syslog_cs
                         if (i + 1 < iArrayLen)
                         {
                             // skip all 0x00 bytes
-                            for (; logState.m_buffer[i] == 0x00 && i < iArrayLen; i++) ;
+                            for (; i < iArrayLen && logState.m_buffer[i] == 0x00; i++) ;
 
                             if (i < iArrayLen)
                             {
@@ -419,12 +422,17 @@ namespace BrareMex.Syslog.syslog_cs
                             iMsgLen = i - 1;
                             message = new byte[iMsgLen];
                         }
-                        else if ((i + 1 < iArrayLen && logState.m_buffer[i + 1] == 0x0d) || logState.m_buffer[i+1] == 0x00)
+                        else if ((i + 1 < iArrayLen && logState.m_buffer[i + 1] == 0x0d) || i + 1 >= iArrayLen || logState.m_buffer[i+1] == 0x00)
                         {
                             iMsgLen = i;
                             message = new byte[iMsgLen];
                         }
                         else if (i+1 < iArrayLen && logState.m_buffer[i+1] == 0x3c)         // additional flush log
+                        {
+                            iMsgLen = i;
+                            message = new byte[iMsgLen];
+                        }
+                        else
                         {
                             iMsgLen = i;
                             message = new byte[iMsgLen];
@@ -438,7 +446,7 @@ namespace BrareMex.Syslog.syslog_cs
                             i++;
 
                             // skip all 0x00 bytes
-                            for (; logState.m_buffer[i] == 0x00 && i < iArrayLen; i++) ;
+                            for (; i < iArrayLen && logState.m_buffer[i] == 0x00; i++) ;
 
                             if (i < iArrayLen)
                             {
@@ -540,6 +548,9 @@ namespace BrareMex.Syslog.syslog_cs
                 else if (logState.m_udpClient != null)
                     logState.m_udpClient.BeginReceive(new AsyncCallback(OnSyslogUdpRead), logState);
             }
+            // an empty datagram: continue receiving
+            else if (logState.m_udpClient != null)
+                logState.m_udpClient.BeginReceive(new AsyncCallback(OnSyslogUdpRead), logState);
         }
 
         /// <summary>

@@ -369,16 +369,16 @@ namespace BrareMex.Syslog.syslog_cs.Model
                 int i = 1;
                 var sd_id_idx = i;
                 int sd_id_len = 0;
-                // Starting at index 1 skips '['; an ID with no parameters, like "[id]", has no
-                // space and throws.
-                while (ByteAt(sdBuffer, i) != ' ') { i++; sd_id_len++; } // this way we explicitly require SD-ID to have space behind
+                // Starting at index 1 skips '['; the ID ends at the space before the parameters,
+                // or at the ']' of an ID with no parameters, like "[id]".
+                while (ByteAt(sdBuffer, i) != ' ' && sdBuffer[i] != ']') { i++; sd_id_len++; }
                 this.SDID = this.Id = Encoding.ASCII.GetString(sdBuffer, sd_id_idx, sd_id_len).Trim();
 
                 i++;
 
                 var param_idx = i;
-                // SDPARAM is everything after the ID minus the trailing ']'.
-                this.SDPARAM = Utf8Checker.GetString(ByteExtensions.GetByteRange(sdBuffer, param_idx, sdBuffer.Length - param_idx - 1));
+                // SDPARAM is everything after the ID minus the trailing ']' ("" with no parameters).
+                this.SDPARAM = param_idx < sdBuffer.Length ? Utf8Checker.GetString(ByteExtensions.GetByteRange(sdBuffer, param_idx, sdBuffer.Length - param_idx - 1)) : "";
                 var s_idx = param_idx;
                 for (; i < sdBuffer.Length; i++)
                 {
