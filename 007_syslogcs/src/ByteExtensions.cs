@@ -227,6 +227,6 @@ internal static class ByteExtensions
     /// <returns>conversion target</returns>
     internal static UInt16 ToUInt16(this byte[] bytes, int index)
     {
-        return BitConverter.ToUInt16(bytes, (bytes.Length - 2) - index);
+        return BitConverter.ToUInt16(bytes, index);
     }
 }

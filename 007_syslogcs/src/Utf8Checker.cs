@@ -89,17 +89,17 @@ class Utf8Checker
 
     /// <summary>
     /// Return the contents of given byte buffer as string
-    /// <pre><code>buffer.length</code></pre> is used 
-    /// as length parameter.
+    /// <pre><code>length</code></pre> is the number
+    /// of bytes used from the start.
     /// </summary>
     /// <param name="buffer">Byte array containing content</param>
     /// <returns>String representation of content, Latin-1 if not UTF-8 encoded</returns>
     internal static string GetString(byte[] buffer, int length)
     {
         if (IsUtf8(buffer, length))
-            return Encoding.UTF8.GetString(buffer);
+            return Encoding.UTF8.GetString(buffer, 0, length);
         else
-            return Encoding.Latin1.GetString(buffer);
+            return Encoding.Latin1.GetString(buffer, 0, length);
     }
 
     /// <summary>
