@@ -214,12 +214,12 @@ namespace foam_cswrapper
 
         /// <summary>
         /// Mirrors the native error record returned by value: a code followed by a union of
-        /// subsystem details. The nested type only declares the union layout. No field of that type
-        /// is present here, so the marshalled struct carries only the code.
+        /// subsystem details, so the record passed back to FecGetErrText has the native size.
         /// </summary>
         public struct FecErrInf
         {
             public FecErr  code;
+            public details detail;
 
             // C++ TYPE: union details
             [StructLayout(LayoutKind.Explicit)]

@@ -1367,9 +1367,9 @@ namespace foam_cswrapper
 			else
 			{
 				sValue = Marshal.PtrToStringAnsi(cValue);
-				// Only the first character of the returned text is used. A null pointer gives the
-				// default.
-				if (sValue != null) return sValue.ToCharArray()[0];
+				// Only the first character of the returned text is used, and an empty text is the
+				// NUL character. A null pointer gives the default.
+				if (sValue != null) return sValue.Length > 0 ? sValue.ToCharArray()[0] : '\0';
 				else return arg_cDefault;
 			}
 		}
@@ -1876,11 +1876,13 @@ namespace foam_cswrapper
       try
       {
         // count members
-				int iIndex = 0;
+				int iIndex = 0, iFound = 0;
 				ArrayList oStrings = new ArrayList();
         // Each index is read twice, once to test for null and once to store. A missing element
-        // ends the loop, and so does one whose text pointer is null.
-        while (getStringCrypt(arg_sName, null, ref arg_piErrStore, iIndex) != null)
+        // ends the loop, and so does one whose text pointer is null. The test read has its own
+        // store, so the read that ends the loop does not clear the result of the stored ones.
+        arg_piErrStore = 0;
+        while (getStringCrypt(arg_sName, null, ref iFound, iIndex) != null)
 				{
 					oStrings.Add(getStringCrypt(arg_sName, null, ref arg_piErrStore, iIndex));
 					iIndex++;
@@ -1908,10 +1910,11 @@ namespace foam_cswrapper
 			try
 			{
 				// count members
-				int iIndex = 0;
+				int iIndex = 0, iFound = 0;
 				ArrayList oStrings = new ArrayList();
 				// Same double read per index as getStringCryptArray, decoding as UTF-8.
-				while (getStringWCrypt(arg_sName, null, ref arg_piErrStore, iIndex) != null)
+				arg_piErrStore = 0;
+				while (getStringWCrypt(arg_sName, null, ref iFound, iIndex) != null)
 				{
 					oStrings.Add(getStringWCrypt(arg_sName, null, ref arg_piErrStore, iIndex));
 					iIndex++;

@@ -504,14 +504,14 @@ namespace foam_cswrapper
                 case FOAM_DATA_TYPE.FoamTypeFloat:
                     {
                         float value;
-                        value = string.IsNullOrEmpty(arg_sValue) ? (float)0 : float.Parse(arg_sValue);
+                        value = string.IsNullOrEmpty(arg_sValue) ? (float)0 : float.Parse(arg_sValue, CultureInfo.InvariantCulture);
                         arg_oData.setFloat(arg_sName, value, arg_iIndex);
                         break;
                     }
                 case FOAM_DATA_TYPE.FoamTypeDouble:
                     {
                         double value;
-                        value = string.IsNullOrEmpty(arg_sValue) ? (double)0 : Convert.ToDouble(arg_sValue);
+                        value = string.IsNullOrEmpty(arg_sValue) ? (double)0 : Convert.ToDouble(arg_sValue, CultureInfo.InvariantCulture);
                         arg_oData.setDouble(arg_sName, value, arg_iIndex);
                         break;
                     }

@@ -53,7 +53,8 @@ static const struct { int32_t code; const char *text; } err_texts[] = {
 	{ FecFoamTimeout, "timeout" }, { FecCfgEntryNotFound, "entry not found" },
 	{ FecInitAgain, "already initialized" } };
 
-typedef struct { int32_t code; } FecErrInf;
+/* the code and, for FecAnsiErr, FecWinErr and FecSnfsErr, the lower-level error number */
+typedef struct { int32_t code; union { int32_t ansi; uint32_t win; int32_t snfs; } details; } FecErrInf;
 static __thread FecErrInf last_err;
 static __thread char last_msg[512];
 
@@ -64,6 +65,7 @@ static int fail(int32_t code, const char *fmt, ...)
 	vsnprintf(last_msg, sizeof last_msg, fmt, ap);
 	va_end(ap);
 	last_err.code = code;
+	last_err.details.win = 0;
 	return 0;
 }
 
@@ -78,7 +80,14 @@ static const char *err_text(int32_t code)
 }
 
 FecErrInf FecGetErr(void) { return last_err; }
-const char *FecGetErrText(FecErrInf err) { return err_text(err.code); }
+const char *FecGetErrText(FecErrInf err)
+{
+	static __thread char text[64];
+	if (err.code != FecSnfsErr)
+		return err_text(err.code);
+	snprintf(text, sizeof text, "%s %d", err_text(err.code), err.details.snfs);
+	return text;
+}
 const char *FecGetErrMsg(void) { return last_msg[0] ? last_msg : err_text(last_err.code); }
 
 /* ---- data units: members in insertion order, each with its values sorted by index ---- */
@@ -968,8 +977,11 @@ int32_t FoamUseSnfs(const char **err, void *lib)
 	int32_t code = FecSuccess;
 	if (fd >= 0)
 		code = FecInitAgain;
-	else if ((fd = open("/dev/snfs", O_RDWR)) < 0)
-		code = FecSnfsErr, fail(code, "cannot open /dev/snfs: %s", strerror(errno));
+	else if ((fd = open("/dev/snfs", O_RDWR)) < 0) {
+		int e = errno;
+		code = FecSnfsErr, fail(code, "cannot open /dev/snfs: %s", strerror(e));
+		last_err.details.snfs = e;
+	}
 	if (err)
 		*err = code == FecSnfsErr ? last_msg : err_text(code);
 	return code;

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Threading;
 using foam_cswrapper;
@@ -112,6 +113,8 @@ namespace Tests.Foam
 			int code = 0;
 			Assert.False(CsFoamInit.UseSnfs(out text, ref code));
 			Assert.NotEqual(0, code);
+			CsFec.GetErrorString(ref text);
+			Assert.Equal("SNFS error 2", text);	// the errno of the open, carried in the record's details
 		}
 
 		[Fact]
@@ -136,10 +139,24 @@ namespace Tests.Foam
 		}
 
 		[Fact]
-		public void Faults_ConverterFromUnitAndXmlFile()
+		public void Faults_CryptArraysAndNulChar()
 		{
 			var u = new CsFoamDataUnit(true);
+			Assert.True(u.setStringCrypt("P", "a", 0) && u.setStringCrypt("P", "b", 1) && u.setChar("C", '\0'));
+			Assert.Equal(new[] { "a", "b" }, u.getStringCryptArray("P", null, ref err));
+			Assert.Equal(new[] { "a", "b" }, u.getStringWCryptArray("P", null, ref err));
+			Assert.Equal('\0', u.getChar("C", 'x', ref err));
+		}
+
+		[Theory]
+		[InlineData("en-US")]
+		[InlineData("de-DE")]	// a decimal comma
+		public void Faults_ConverterFromUnitAndXmlFile(string culture)
+		{
+			CultureInfo.CurrentCulture = new CultureInfo(culture);
+			var u = new CsFoamDataUnit(true);
 			u.setDouble("d", 1.5, 1);
+			u.setFloat("f", 2.5f);
 			u.setString("s.t", "x");
 			var conv = new FoamConverter();
 			var ser = (FOAMSerializer)conv.ConvertFrom(u);
