@@ -278,10 +278,10 @@ namespace foam_cswrapper
         /// Cached bitness result. It stays false until Is64Bit has run for the first time.
         /// </summary>
         private static bool bIs64Bit = false;
-        private static bool bIs64Initialized = false;
+        private static volatile bool bIs64Initialized = false;
 
         /// <summary>
-        /// Decided lazily on first access. The flag is set before detection runs, and there is no
+        /// Decided lazily on first access. The flag is set after detection, and there is no
         /// locking, so concurrent first calls can both run detection. They reach the same result.
         /// </summary>
         static bool Is64Bit
@@ -291,9 +291,6 @@ namespace foam_cswrapper
                 // init if required
                 if (bIs64Initialized == false)
                 {
-                    // set - we are initialized just now
-                    bIs64Initialized = true;
-
                     // really a mono runtime ? If yes default to 32bit
                     if (Type.GetType("Mono.Runtime") != null)
                     {
@@ -320,6 +317,9 @@ namespace foam_cswrapper
                             bIs64Bit = true;
                         }
                     }
+
+                    // set - we are initialized just now
+                    bIs64Initialized = true;
                 }
 
                 // return the result

@@ -96,7 +96,7 @@ namespace foam_cswrapper
   private static extern Int32 Foam64Send(IntPtr hCon, IntPtr hData);
  #endregion
 
-  static bool bIs64Initialized = false;
+  static volatile bool bIs64Initialized = false;
   static bool bIs64Bit = false;
   /// <summary>
   /// Computed once and cached. Under Mono the 32-bit library is always chosen; otherwise the choice
@@ -108,8 +108,6 @@ namespace foam_cswrapper
     {
      if (!bIs64Initialized)
      {
-     bIs64Initialized = true;
-
       if (Type.GetType("Mono.Runtime") != null)
        { bIs64Bit=false; }
 
@@ -119,6 +117,7 @@ namespace foam_cswrapper
       else if (Marshal.SizeOf(typeof(IntPtr)) == 8)
       { bIs64Bit=true; }
 
+     bIs64Initialized = true;
      }
 
      return bIs64Bit;
@@ -354,11 +353,12 @@ public bool stopListen()
 
 public bool connectToServer(string arg_sDestination)
 {
+ // Any previous connection is disconnected first, because the new one overwrites connection.
+ disconnectFromServer();
  try
  {
      IntPtr szDestination=Marshal.StringToHGlobalAnsi(arg_sDestination);
 
-     // Overwrites any existing handle without disconnecting it.
      connection=FoamConnect(szDestination);
 
      Marshal.FreeHGlobal(szDestination);
@@ -379,6 +379,7 @@ public bool connectToServer(string arg_sDestination)
 
 public bool connectToServer(string arg_sDestination, UInt32 arg_uiTimeout)
 {
+ disconnectFromServer();
  try
  {
      IntPtr szDestination=Marshal.StringToHGlobalAnsi(arg_sDestination);

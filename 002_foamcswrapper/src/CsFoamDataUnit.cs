@@ -28,9 +28,10 @@ namespace foam_cswrapper
     #region statics
     #region is64checks
     /// <summary>
-    /// Set on first use of Is64Bit. From then on bIs64Bit is returned without a new check.
+    /// Set on first use of Is64Bit, after bIs64Bit. From then on bIs64Bit is returned without a
+    /// new check.
     /// </summary>
-    private static bool bIs64Initialized = false;
+    private static volatile bool bIs64Initialized = false;
     private static bool bIs64Bit = false;
     #endregion
     #region dllimports
@@ -202,7 +203,6 @@ namespace foam_cswrapper
 		{
       if (!bIs64Initialized)
       {
-        bIs64Initialized = true;
         // Any other pointer size leaves bIs64Bit false, which selects the 32-bit library.
         if (Marshal.SizeOf(typeof(IntPtr)) == 4)
         {
@@ -212,6 +212,7 @@ namespace foam_cswrapper
         {
           bIs64Bit = true;
         }
+        bIs64Initialized = true;
       }
       return bIs64Bit;
 		}

@@ -21,10 +21,10 @@ namespace foam_cswrapper
         extern static int Foam64UseSnfs(ref IntPtr sErr, IntPtr iLibHandle);
 
         /// <summary>
-        /// This cache is not thread-safe. Concurrent first calls compute the same result, so the
-        /// race is harmless.
+        /// This cache is not locked. Concurrent first calls compute the same result, and the flag
+        /// is set only after the value, so the race is harmless.
         /// </summary>
-        static bool bIs64Initialized = false;
+        static volatile bool bIs64Initialized = false;
         static bool bIs64Bit = false;
         private static bool Is64Bit
         {
@@ -32,24 +32,25 @@ namespace foam_cswrapper
             {
                 if (!bIs64Initialized)
                 {
-                    bIs64Initialized = true;
-
                     // Under Mono the 32-bit entry points are always used, whatever the pointer
                     // size.
                     if (System.Type.GetType("Mono.Runtime") != null)
                     {
                         bIs64Bit = false;
+                        bIs64Initialized = true;
                         return bIs64Bit;
                     }
 
                     if (Marshal.SizeOf(typeof(IntPtr)) == 4)
                     {
                         bIs64Bit = false;
+                        bIs64Initialized = true;
                         return bIs64Bit;
                     }
                     else if (Marshal.SizeOf(typeof(IntPtr)) == 8)
                     {
                         bIs64Bit = true;
+                        bIs64Initialized = true;
                         return bIs64Bit;
                     }
                 }
