@@ -64,8 +64,11 @@ namespace Tests.Omg
 			List<string> lines = RunOnConfig("Backup-OmGateConfiguration $id $a1; (Get-Content -Raw $a1) -eq (Get-Content -Raw $saved); "
 				+ "(Get-Content -Raw $a1) -replace 'NtpServer: \"[^\"]*\"', 'NtpServer: \"restored.example.test\"' | Set-Content -NoNewline $a2; "
 				+ "Restore-OmGateConfiguration $id $a2; Read-OmFile $id /data/config.cfg $a1 | Out-Null; (Get-Content -Raw $a1) -eq (Get-Content -Raw $a2); "
+				+ "Invoke-OmCommand $id 'grep NtpServer /data/config.lua'; Clear-Content $a1; try { Restore-OmGateConfiguration $id $a1 } catch { \"$_\" }; "
 				+ "Invoke-OmCommand $id 'grep NtpServer /data/config.lua'", file1, file2);
+			// CommonCmdlets.cs:92: a config.cfg that holds nothing leaves config.lua as it was.
 			Assert.Equal(new[] { "successful", "True", "Successful, reboot needed to activate restored configuration!", "True",
+				"\t\tstring_NtpServer = \"restored.example.test\",", "config.cfg read back from the gateway holds no configuration",
 				"\t\tstring_NtpServer = \"restored.example.test\"," }, lines);
 		}
 
@@ -156,18 +159,21 @@ namespace Tests.Omg
 				server = Process.Start(new ProcessStartInfo("openssl", "s_server -quiet -accept 127.0.0.1:" + port + " -cert " + f("srv.pem") + " -key " + f("srv.key"))
 					{ RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true });
 
-				List<string> lines = OmgCmdletTests.Run("Initialize-OmCertificateRequest $id box.example.test -CountryName DE; $r = Get-OmCertificateRequest $id; $r[0]; $r[1].Value | Set-Content $a1",
-					f("req.pem"));
-				Assert.Equal(new[] { "OK=True", "Result=Certificate request created", "OK=True" }, lines);
+				List<string> lines = OmgCmdletTests.Run("Initialize-OmCertificateRequest $id box.example.test -CountryName DE; $r = Get-OmCertificateRequest $id; $r[0]; $r[1].Value | Set-Content $a1; "
+					+ "Invoke-OmCommand $id 'openssl pkey -in /data/tmpkey.pem -noout -text | head -n 1'", f("req.pem"));
+				// CertCmdlets.cs:181: a 2048-bit key.
+				Assert.Equal(new[] { "OK=True", "Result=Certificate request created", "OK=True", "Private-Key: (2048 bit, 2 primes)" }, lines);
 				openssl("x509 -req -set_serial 3 -days 2 -in " + f("req.pem") + " -CA " + f("ca.pem") + " -CAkey " + f("ca.key") + " -out " + f("box.pem"));
 				lines = OmgCmdletTests.Run("try { Import-OmCertificate $id $a1/other.pem; Import-OmCertificate $id $a1/box.pem; Invoke-OmCommand $id 'cd /data; ls -1 cert.pem key.pem; test -e tmpkey.pem || echo moved'; "
 					+ "Import-OmRootCertificate $id $a1/other.pem; Test-OmRootCertificate $id 127.0.0.1 " + port + "; Import-OmRootCertificate $id $a1/ca.pem; Test-OmRootCertificate $id 127.0.0.1 " + port + "; "
-					+ "Clear-OmCertificateRequest $id; Get-OmCertificateRequest $id } finally { Invoke-OmCommand $id 'cd /data; rm -f cert.config req.pem tmpkey.pem tmpcert.pem tmpca.pem dummy.pem cert.pem key.pem ca.pem' }",
+					+ "Clear-OmCertificateRequest $id; Get-OmCertificateRequest $id; Import-OmCertificate $id $a1/ca.key; Invoke-OmCommand $id 'ls -1 /data/cert.pem /data/key.pem' } finally { Invoke-OmCommand $id 'cd /data; rm -f cert.config req.pem tmpkey.pem tmpcert.pem tmpca.pem dummy.pem cert.pem key.pem ca.pem' }",
 					dir);
 				Assert.Equal(new[] { "OK=False", "Result=Certificate does not match the request's key", "OK=True", "Result=Certificate imported", "cert.pem", "key.pem", "moved",
 					"OK=True", "Result=Root certificate imported", "OK=False", "Result=" + Environment.NewLine + "Connection failed",
 					"OK=True", "Result=Root certificate imported", "OK=True", "Result=" + Environment.NewLine + "Successful",
-					"Done", "OK=False", "Result=can't read certificate request file " }, lines);
+					"Done", "OK=False", "Result=can't read certificate request file ",
+					// CertCmdlets.cs:233: with no key, a file that is no certificate does not match and the imported pair stays.
+					"OK=False", "Result=Certificate does not match the request's key", "/data/cert.pem", "/data/key.pem" }, lines);
 			}
 			finally
 			{

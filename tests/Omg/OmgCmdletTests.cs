@@ -36,10 +36,12 @@ namespace Tests.Omg
 			Assert.Equal(new[] { Address, Address }, Run("Get-OmIpAddress $id; Get-OmIpAddress $a1", Address));
 		}
 
+		// OmgCmdlet.cs:200, OmgGetCmdlet.cs:163: the cmdlet stops at once, with no output.
 		[Fact]
 		public void AnIdentityThatNoBoxAnswersGivesNoConnection()
 		{
-			Assert.Equal(new[] { "ERROR: no connection to gateway" }, Run("Invoke-OmCommand 99999 hostname -Timeout 1000"));
+			Assert.Equal(Enumerable.Repeat("ERROR: no connection to gateway", 3),
+				Run("Invoke-OmCommand 99999 hostname -Timeout 1000; Clear-OmCertificateRequest 99999 -Timeout 1000; Get-OmSystemInfo 99999 -Timeout 1000"));
 		}
 
 		[Fact]
@@ -63,10 +65,13 @@ namespace Tests.Omg
 			List<string> lines = Run("(Get-OmRealHardwareInfo $id) -match 'serial number'; Get-OmIsLicenseFree $id; "
 				+ "Set-OmEepromParameter $id LICENSE_FREE 1 | Out-Null; Get-OmIsLicenseFree $id; Remove-OmEepromParameter $id LICENSE_FREE | Out-Null; "
 				+ "(Get-OmEnvironmentVariable $id SIP_UDP_PORT).ToString(); Invoke-OmCommand $id 'echo SIP_UDP_PORT=$SIP_UDP_PORT'; "
-				+ "(Get-OmDateTime $id).ToString('s'); Invoke-OmCommand $id \"date +'%Y-%m-%dT%H:%M:%S'\"");
+				+ "(Get-OmDateTime $id).ToString('s'); Invoke-OmCommand $id \"date +'%Y-%m-%dT%H:%M:%S'\"; "
+				+ "Invoke-OmCommand $id 'touch /etc/omg/dateplain'; try { (Get-OmDateTime $id).ToString('s') } finally { Invoke-OmCommand $id 'rm /etc/omg/dateplain' }");
 			Assert.Equal(new[] { "serial number: " + Serial, "False", "True" }, lines.Take(3));
 			Assert.Equal(lines[4], lines[3]);
 			Assert.InRange((DateTime.Parse(lines[6]) - DateTime.Parse(lines[5])).TotalSeconds, 0, 5);
+			// CommonCmdlets.cs:152: a box whose date takes no format gives its plain date.
+			Assert.InRange((DateTime.Parse(lines[7]) - DateTime.Parse(lines[6])).TotalSeconds, 0, 5);
 		}
 
 		// Cmdlets.cs:88: every info cmdlet gives its objects, and the Lua filter reaches the box.
@@ -119,6 +124,7 @@ namespace Tests.Omg
 		}
 
 		// Cmdlets.cs:416-433: a one-line OpenSSH key goes in as "type key", with its own type.
+		// Cmdlets.cs:450: an authorized_keys that is there but cannot be read is not replaced.
 		[Fact]
 		public void ImportOmSshKeyLetsTheKeyLogIn()
 		{
@@ -127,9 +133,12 @@ namespace Tests.Omg
 			{
 				Process.Start("ssh-keygen", new[] { "-q", "-t", "ed25519", "-N", "", "-C", "test@omg", "-f", key }).WaitForExit();
 				string[] pub = File.ReadAllText(key + ".pub").Split(' ');
-				List<string> lines = Run("Import-OmSshKey $id $a1 -UserName $OmgUserName -UserPassword $OmgUserPassword; Invoke-OmCommand $id 'tail -n 1 .ssh/authorized_keys'; "
+				string import = "Import-OmSshKey $id $a1 -UserName $OmgUserName -UserPassword $OmgUserPassword; ";
+				List<string> lines = Run(import + "Invoke-OmCommand $id 'tail -n 1 .ssh/authorized_keys; chmod 200 .ssh/authorized_keys'; "
+					+ import + "Invoke-OmCommand $id 'chmod 600 .ssh/authorized_keys; tail -n 1 .ssh/authorized_keys'; "
 					+ "$OmgUserPassword = $null; Invoke-OmCommand $id 'echo logged in' -UserKeyFile $a2", key + ".pub", key);
-				Assert.Equal(new[] { "Success", "ssh-ed25519 " + pub[1] + " OmgPowerShellCmdlets", "logged in" }, lines);
+				string entry = "ssh-ed25519 " + pub[1] + " OmgPowerShellCmdlets";
+				Assert.Equal(new[] { "Success", entry, "Failed", entry, "logged in" }, lines);
 			}
 			finally
 			{

@@ -178,7 +178,7 @@ namespace OmgPowerShell
             if (omg.ScpWriteTextFile("/data/","cert.config", requestConfig.ToString())) {
                 // The echoed exit marker is what Cert_HandleMessage looks for; if the config write
                 // fails, the result list stays empty.
-                result = omg.DoCmdSsh("cd /data; openssl req -new -newkey rsa:1024 -nodes -keyout tmpkey.pem -out req.pem -config cert.config; echo OPENSSL_NEWREQUEST_EXIT:=$?;");
+                result = omg.DoCmdSsh("cd /data; openssl req -new -newkey rsa:2048 -nodes -keyout tmpkey.pem -out req.pem -config cert.config; echo OPENSSL_NEWREQUEST_EXIT:=$?;");
             }
             
             bool ok=false;
@@ -227,8 +227,10 @@ namespace OmgPowerShell
                     result = omg.DoCmdSsh("cd /data; if test $(cat tmpcert.pem | grep -E 'BEGIN.* CERTIFICATE' | wc -l) -eq 0; then openssl x509 -inform der -in tmpcert.pem -out dummy.pem; if test $? -eq 0; then mv dummy.pem tmpcert.pem; echo 'DER'; else openssl pkcs7 -inform DER -in tmpcert.pem -print_certs -out dummy.pem; if test $? -eq 0; then mv dummy.pem tmpcert.pem; echo 'P7B DER'; else echo 'Unknown'; fi; fi; else openssl pkcs7 -inform PEM -in tmpcert.pem -print_certs -out dummy.pem; if test $? -eq 0; then mv dummy.pem tmpcert.pem; echo 'P7B PEM'; else echo 'PEM'; fi; fi;");
 
                     // The certificate and the key match when the MD5 of both RSA moduli is
-                    // identical; uniq then leaves one line, and the marker reports 0.
-                    result = omg.DoCmdSsh("cd /data; if test $((openssl x509 -noout -modulus -in tmpcert.pem | openssl md5; openssl rsa -noout -modulus -in tmpkey.pem | openssl md5) | uniq | wc -l) -eq 1; then echo OPENSSL_VERIFYCERT_EXIT:=0; else echo OPENSSL_VERIFYCERT_EXIT:=1; fi;");
+                    // identical; uniq then leaves one line, and the marker reports 0. A side that
+                    // openssl cannot read hashes its own word instead, so two unreadable files
+                    // never match.
+                    result = omg.DoCmdSsh("cd /data; if test $(((openssl x509 -noout -modulus -in tmpcert.pem || echo nocert) | openssl md5; (openssl rsa -noout -modulus -in tmpkey.pem || echo nokey) | openssl md5) | uniq | wc -l) -eq 1; then echo OPENSSL_VERIFYCERT_EXIT:=0; else echo OPENSSL_VERIFYCERT_EXIT:=1; fi;");
                     
                     retMessage = omg.Cert_HandleMessage(result, out ok);
                 }

@@ -447,9 +447,10 @@ namespace OmgPowerShell
                         WriteObject("Failed");
                     }
                 }
-                else
+                else if (omg.ScpGetFileSize(".ssh/", "authorized_keys") < 0)
                 {
-                    // When the download fails, the uploaded file holds only this one key.
+                    // When there is no authorized_keys yet, the uploaded file holds only this one
+                    // key; one that exists but cannot be read is left as it is.
                     File.AppendAllText(rawkeyfile, keytype + " " + publickey + " OmgPowerShellCmdlets\n");
                     if (omg.ScpUploadFile(".ssh/", "authorized_keys", rawkeyfile))
                     {
@@ -459,6 +460,10 @@ namespace OmgPowerShell
                     {
                         WriteObject("Failed");
                     }
+                }
+                else
+                {
+                    WriteObject("Failed");
                 }
             }
             catch (Exception ex)

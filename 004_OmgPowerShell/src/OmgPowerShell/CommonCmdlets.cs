@@ -85,10 +85,14 @@ namespace OmgPowerShell
                       try
                       {
                           // The file is read back from the appliance, so the Lua file is built
-                          // from exactly what was stored there.
+                          // from exactly what was stored there; when that holds no configuration,
+                          // config.lua is left as it is.
                           omg.ScpDownloadFile("/data/", "config.cfg", tmpCfg, true);
                           CsFoamDataUnit fooCfg = new CsFoamDataUnit(true);
-                          fooCfg.readData(tmpCfg);
+                          if (!fooCfg.readData(tmpCfg))
+                          {
+                              throw new InvalidDataException("config.cfg read back from the gateway holds no configuration");
+                          }
                           if (fooCfg.isData() && Identity != null)
                           {
                               WriteVerbose(string.Format("Identity: {0} ", Identity));
@@ -142,10 +146,10 @@ namespace OmgPowerShell
         // Uses the numeric date format, and falls back to plain date output when that format is
         // not accepted.
         List<string> result = omg.DoCmd("if ! date +'%Y/%m/%d %H:%M:%S'; then date; fi;");
-        // Group 1 holds the date and time. A CET, CEST or "UTC " zone tag is dropped, and any
-        // remaining text (group 3) is appended again so that the fallback formats can read a
-        // trailing year.
-        Regex rexDateTime = new Regex(@"(\d+/\d+/\d+\s+\d+:\d+:\d+)(CET|CEST|UTC\s)*(.*)");
+        // Group 1 holds the date and time: numeric, or the plain "Sun Jun  1 12:15:00 UTC 2025"
+        // from its month on. A zone tag is dropped, and any remaining text (group 3) is appended
+        // again so that the fallback formats can read a trailing year.
+        Regex rexDateTime = new Regex(@"(\d+/\d+/\d+\s+\d+:\d+:\d+|[A-Z][a-z]{2}\s+\d+\s+\d+:\d+:\d+\s)(CET|CEST|UTC\s|[A-Z]+\s)*(.*)");
         foreach(string row in result) {
             if (rexDateTime.IsMatch(row)) 
             {
@@ -156,7 +160,7 @@ namespace OmgPowerShell
                 // The box's clock is 24-hour ("HH").
                 if (!DateTime.TryParseExact(strDateTime,"yyyy/MM/dd HH:mm:ss",enCulture, DateTimeStyles.None, out tmpDateTime))
                 {
-                    if (!DateTime.TryParseExact(strDateTime,"MMM d HH:mm:ss yyyy",enCulture, DateTimeStyles.None, out tmpDateTime))
+                    if (!DateTime.TryParseExact(strDateTime,"MMM d HH:mm:ss yyyy",enCulture, DateTimeStyles.AllowInnerWhite, out tmpDateTime))
                     {
                         if (!DateTime.TryParse(strDateTime, out tmpDateTime))
                         {
@@ -169,6 +173,7 @@ namespace OmgPowerShell
                 return;
             };
         }
+        WriteObject("failed");
       }     
   }
 }

@@ -174,16 +174,16 @@ namespace OmgPowerShell
                     WriteWarning(omg.ErrorString);
                 }
 
-                // An empty list means nothing answered yet, so it waits up to Timeout for an
-                // address before giving up.
-                if (omg.list.Count <= 0)
+                // Until the box itself has answered (other boxes may have), it waits up to
+                // Timeout for its address before giving up.
+                if (!omg.OmgFound)
                 {
                     if (!omg.Wait5secsForIpAddress(omg.Timeout))
                     {
                         //in this case raise termination error
                         omg.Close();
-                        // This is caught just below and only written to stderr, so processing goes
-                        // on with omg still set to the closed instance.
+                        // This is caught just below and raised there as the terminating error,
+                        // so Run never goes on with the closed instance.
                         throw new Exception("no connection to gateway");
                     }
                 }
@@ -197,7 +197,7 @@ namespace OmgPowerShell
                     Omg.g_udpClient = null;
                 }
 
-                Console.Error.Write(e.ToString());
+                ThrowTerminatingError(new ErrorRecord(e, "NoConnection", ErrorCategory.ConnectionError, Identity));
             }
         }
 

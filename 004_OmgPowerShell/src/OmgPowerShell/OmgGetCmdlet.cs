@@ -142,7 +142,7 @@ namespace OmgPowerShell
                     WriteWarning(omg.ErrorString);
                 }
 
-                if (omg.list.Count <= 0)
+                if (!omg.OmgFound)
                 {
                     if (!omg.Wait5secsForIpAddress(omg.Timeout))
                     {
@@ -160,7 +160,7 @@ namespace OmgPowerShell
                     Omg.g_udpClient = null;
                 }
 
-                Console.Error.Write(e.ToString());
+                ThrowTerminatingError(new ErrorRecord(e, "NoConnection", ErrorCategory.ConnectionError, Identity));
             }
         }
     }
