@@ -149,9 +149,9 @@ namespace OmgPowerShell
                         WriteVerbose(String.Format("File '/tmp/{0}' empty or not found", tmpDirContent[tmpIdx]));
                     }
                   }
-                  // Without an L2 state file the interface counts as IDLE and its B-channels are
-                  // not examined.
-                  if (!gotL2)
+                  // Without an L2 state file (or with only empty ones) the interface counts as IDLE
+                  // and its B-channels are not examined.
+                  if (!gotL2 || intf == null)
                   {
                     retArray.Add(new InterfaceState(String.Format("{0}.{1}-{2}", ilidSlot, ilidIndex, ilidType), "IDLE")
                                  {
@@ -204,7 +204,6 @@ namespace OmgPowerShell
                         }
                       }
                     }
-                    // This may add null when every L2 state file was empty.
                     retArray.Add(intf);
                   }
                 }

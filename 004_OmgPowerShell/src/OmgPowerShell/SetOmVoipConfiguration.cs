@@ -152,12 +152,13 @@ namespace OmgPowerShell
 		public override void Run()
 		{						
             string tmpConfigFile = TalvoBex.SafeFileStream.GetTempFile("omg");
+            CsFoamDataUnit boxUnit = null;
             try
 			{
 				// download config.cfg
 				omg.ScpDownloadFile("/data/", "config.cfg", tmpConfigFile, true);
 								
-				CsFoamDataUnit boxUnit = new CsFoamDataUnit(true);
+				boxUnit = new CsFoamDataUnit(true);
 				boxUnit.readData(tmpConfigFile);
 				
 				if (boxUnit.isData() == true){
@@ -265,6 +266,10 @@ namespace OmgPowerShell
 			}
 			finally
 			{
+				if (boxUnit != null)
+				{
+					boxUnit.Dispose();
+				}
 				if(!string.IsNullOrEmpty(tmpConfigFile) && File.Exists(tmpConfigFile))
 				{
 					File.Delete(tmpConfigFile);
