@@ -108,8 +108,8 @@ namespace Tests.Omg
 			Assert.Equal(new[] { "2.4.1", "False", "SIP_UDP_PORT=5066", OmgCmdletTests.Setting("OMG_DEVICE_HOSTNAME", "omgate"), "", "x" }, ssh);
 			Assert.Equal(ssh, zmq);
 			Assert.Contains(Run(true, "$OmgUserPassword = 'wrong'; Get-OmVersion $id -PreferSSH"), l => l.Contains("SshAuthenticationException"));
-			// No box answers: no address to connect to, said at once.
-			Assert.Equal(new[] { "System.InvalidOperationException: no connection to gateway", "True" },
+			// No box answers: no connection, a terminating error said at once.
+			Assert.Equal(new[] { "True", "ERROR: no connection to gateway" },
 				Run(true, "$t = [DateTime]::Now; Get-OmVersion 99999 -Timeout 1000; ([DateTime]::Now - $t).TotalSeconds -lt 10").Select(l => l.Split('\n')[0]));
 		}
 
