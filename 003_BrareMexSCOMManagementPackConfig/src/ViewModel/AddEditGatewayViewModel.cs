@@ -530,8 +530,12 @@ namespace BrareMex.SCOM.ManagementPack.ConfigurationProgram.ViewModel
             try
             {
                 // The whole list is reread from disk on every save, so edits made elsewhere since
-                // the dialog opened are kept. A null result starts a new empty list.
+                // the dialog opened are kept. A null result starts a new empty list only when there
+                // is no file or it is blank: a file that could not be read is not overwritten.
                 GatewayList OGatewayList = GatewayList.ReadFromFile();
+                string sGatewaysFile = System.IO.Path.Combine(Settings.Default.AppDataPath, "Gateways.txt");
+                if (OGatewayList == null && System.IO.File.Exists(sGatewaysFile) && !String.IsNullOrWhiteSpace(System.IO.File.ReadAllText(sGatewaysFile)))
+                    throw new System.IO.IOException(sGatewaysFile + " could not be read.");
                 if (OGatewayList == null) OGatewayList = new GatewayList();
                 // A gateway with the same Identity is replaced in place, keeping its position in
                 // the list. Otherwise the gateway is appended. SelectedGateway must not be null
