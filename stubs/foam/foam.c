@@ -1,7 +1,7 @@
 /*
  * Stand-in for the native foam data-unit library ("foam" / "foam64"; Linux loads libfoam64.so).
  * The real library cannot be had. This small replacement implements only the entry points that
- * 002_foamcswrapper calls, with its own plain text format for units, used as is for
+ * foam_cswrapper calls, with its own plain text format for units, used as is for
  * "file/<path>" connections and behind a length line for "tcp/<port>/<host>" connections.
  *
  * Text format of a unit ("#" starts a comment up to the end of the line):
