@@ -1,6 +1,6 @@
 // Stands in for the MessageBox of Xceed.Wpf.Toolkit (Extended WPF Toolkit), which no package
-// registry serves: only the member that 003 calls, handing the work on to System.Windows.MessageBox.
-// Compiled only into 003_BrareMexSCOMManagementPackConfig.
+// registry serves: only the member that BrareMexConfig calls, handing the work on to System.Windows.MessageBox.
+// Compiled only into BrareMex.SCOM.ManagementPack.ConfigurationProgram.
 using System.Windows;
 
 namespace Xceed.Wpf.Toolkit

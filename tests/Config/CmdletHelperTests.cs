@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Tests.Config
 {
-	// 003's CmdletHelper, compiled here by link, runs the cmdlets as the Add/Edit gateway dialog does,
+	// BrareMexConfig's CmdletHelper, compiled here by link, runs the cmdlets as the Add/Edit gateway dialog does,
 	// against the gateway stand-in stubs/device (settings OMG_DEVICE_*, with its defaults). It imports
 	// the module BrareMex by name, so the module is installed as users install it: a folder BrareMex
 	// in PSModulePath, whose manifest loads the module built beside the tests.

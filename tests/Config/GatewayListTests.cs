@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Tests.Config
 {
-	// 003's gateway list through its own Model, compiled here by link, with the user's application
+	// BrareMexConfig's gateway list through its own Model, compiled here by link, with the user's application
 	// data folder (XDG_CONFIG_HOME on this system) pointed at a fresh folder.
 	public class GatewayListTests
 	{
