@@ -1,5 +1,5 @@
 // Stand-in for System.Web.Script.Serialization (JavaScriptSerializer, JavaScriptConverter) of the
-// .NET Framework, which no registry serves for net10.0. Only the members that 004's
+// .NET Framework, which no registry serves for net10.0. Only the members that OmgPowerShell's
 // JsonSerializerHelper calls; the parsing is handed on to System.Text.Json.
 using System.Collections.Generic;
 using System.Linq;

@@ -1,7 +1,7 @@
 // Stands in for Independentsoft.Sip.Sdp, the SDP part of the SIP library Independentsoft.Sip (served
-// by no package registry). Only the members that 004's Test-OmOutboundCall uses: a session
+// by no package registry). Only the members that OmgPowerShell's Test-OmOutboundCall uses: a session
 // description (RFC 4566) written out as SDP text for a SIP body, and read back from one.
-// Compiled into 004 together with Sip.cs.
+// Compiled into OmgPowerShell together with Sip.cs.
 
 using System.Collections.Generic;
 using System.Globalization;

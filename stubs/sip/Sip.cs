@@ -1,8 +1,8 @@
 // Stands in for the SIP library Independentsoft.Sip (served by no package registry). Only the
-// members that 004's Test-OmOutboundCall calls: a SIP user agent (RFC 3261) over UDP that sends
+// members that OmgPowerShell's Test-OmOutboundCall calls: a SIP user agent (RFC 3261) over UDP that sends
 // INVITE and ACK, answers requests, and hands each message arriving on its socket to the events
 // ReceiveRequest or ReceiveResponse, raised on its receive thread. UDP only; no retransmissions,
-// no authentication. Compiled into 004 together with Sdp.cs.
+// no authentication. Compiled into OmgPowerShell together with Sdp.cs.
 
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,5 @@
 // Stands in for the Windows registry as seen through Microsoft.Win32.Registry, which works only on
-// Windows. Compiled into 004 only when not building on Windows; only the member that 004 calls
+// Windows. Compiled into OmgPowerShell only when not building on Windows; only the member that OmgPowerShell calls
 // (Export-OmZmqKeys writes). The values live in a text file that other programs can read: the
 // file named by the environment variable BRAREMEX_REGISTRY, else
 // ~/.local/share/BrareMex/registry. Its lines are "[KEY]" (the full key name, e.g.

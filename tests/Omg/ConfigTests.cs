@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Tests.Omg
 {
-	// The configuration, clock, certificate and inbound call cmdlets of 004 against the
+	// The configuration, clock, certificate and inbound call cmdlets of OmgPowerShell against the
 	// gateway stand-in. Each test puts back on the box what it changed.
 	public class ConfigTests : IDisposable
 	{

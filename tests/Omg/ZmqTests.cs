@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Tests.Omg
 {
-	// The 004 cmdlets over ZeroMQ, discovery of all boxes, interface states, ZeroMQ keys and restart,
+	// The OmgPowerShell cmdlets over ZeroMQ, discovery of all boxes, interface states, ZeroMQ keys and restart,
 	// through OmgCmdletTests.Run. Each test leaves the box as it found it. The registry stand-in
 	// writes a file of this class's own (BRAREMEX_REGISTRY), empty at the start.
 	public class ZmqTests : IDisposable
