@@ -217,7 +217,7 @@ namespace Tests.Omg
 				"\t\tstring_Text = \"a\\nb\\r\"", "\t}", "}", "" }, lines);
 		}
 
-		// timezoneinfo.simple_time_zone_map (005): the IANA zone of each Windows zone id, in the rows mended.
+		// timezoneinfo.simple_time_zone_map (TalvoBex): the IANA zone of each Windows zone id, in the rows mended.
 		[Fact]
 		public void TheTimeZoneMapGivesTheWindowsZonesIanaZone()
 		{
