@@ -1,7 +1,7 @@
 // Stands in for System.Management.Automation.PSSnapIn, the Windows PowerShell snap-in base class
 // that PowerShell 7 no longer has (PowerShell 7 loads modules). Only the members that the
 // snap-ins override are here, so that their classes compile; nothing registers them.
-// Compiled into each cmdlet project that holds a snap-in (006, OmgPowerShell).
+// Compiled into each cmdlet project that holds a snap-in (BelraVel, OmgPowerShell).
 
 namespace System.Management.Automation
 {

@@ -1,6 +1,6 @@
 // Stands in for the Windows Firewall COM objects HNetCfg.FwPolicy2 and HNetCfg.FWRule, which
-// Linux lacks. Compiled into 006 only when not building on Windows; Firewall.cs creates these
-// classes by their full names where the ProgID has no COM class. They implement 006's
+// Linux lacks. Compiled into BelraVel only when not building on Windows; Firewall.cs creates these
+// classes by their full names where the ProgID has no COM class. They implement BelraVel's
 // NetFwTypeLib interfaces. The rules are kept in memory, one set for the whole process, shared by
 // every FwPolicy2; rule names are compared without regard to case, as Windows does.
 

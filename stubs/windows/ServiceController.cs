@@ -1,6 +1,6 @@
 // Stands in for the Windows Service Control Manager as seen through
 // System.ServiceProcess.ServiceController (package System.ServiceProcess.ServiceController), which
-// works only on Windows. Compiled into 006 only when not building on Windows.
+// works only on Windows. Compiled into BelraVel only when not building on Windows.
 // The installed services are named by the environment variable BRAREMEX_SERVICES (names separated
 // by commas or semicolons); unset or empty means no service is installed. Every service starts
 // Running; Stop and Start change its state for the whole process, and Status shows the state read

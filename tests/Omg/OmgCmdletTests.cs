@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Tests.Omg
 {
-	// The gateway cmdlets of OmgPowerShell run in PowerShell hosted in this process (the helper of the 006
+	// The gateway cmdlets of OmgPowerShell run in PowerShell hosted in this process (the helper of the BelraVel
 	// tests), against the gateway stand-in stubs/device, which must be running. Its address, serial
 	// number and user come from the stand-in's own settings (OMG_DEVICE_*), with its defaults.
 	public class OmgCmdletTests
