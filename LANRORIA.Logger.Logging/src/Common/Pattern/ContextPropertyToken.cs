@@ -117,9 +117,9 @@ namespace LANRORIA.Logger.Logging.Common.Pattern
 						case Alignment.Center:
 							// Odd padding goes to the right: "ab" in width 7 gets two spaces on
 							// the left and three on the right.
-							int ax = (minimumWidth-output.Length)/2;
-							if (ax > 0)
-								output = output.PadLeft(output.Length+ax, ' ');
+							int padding = (minimumWidth-output.Length)/2;
+							if (padding > 0)
+								output = output.PadLeft(output.Length+padding, ' ');
 
 							output = output.PadRight(minimumWidth, ' ');
 							break;
@@ -229,9 +229,9 @@ namespace LANRORIA.Logger.Logging.Common.Pattern
 					switch (alignment)
 					{
 						case Alignment.Center:
-							int ax = (minimumWidth-output.Length)/2;
-							if (ax > 0)
-								output = output.PadLeft(output.Length+ax, ' ');
+							int padding = (minimumWidth-output.Length)/2;
+							if (padding > 0)
+								output = output.PadLeft(output.Length+padding, ' ');
 
 							output = output.PadRight(minimumWidth, ' ');
 							break;
