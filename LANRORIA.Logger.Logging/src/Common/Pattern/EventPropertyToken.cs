@@ -193,14 +193,14 @@ namespace LANRORIA.Logger.Logging.Common.Pattern
 					// Capacity 23 fits a four-digit year in yyyy-MM-dd HH:mm:ss.fff.
 					StringBuilder timestamp = new StringBuilder(23);
 
-					int year23 = e.Timestamp.Year;
-					if (year23 < yearStrings.Length)
+					int yearTimestamp = e.Timestamp.Year;
+					if (yearTimestamp < yearStrings.Length)
 					{
-						timestamp.Append(yearStrings[year23]).Append('-');
+						timestamp.Append(yearStrings[yearTimestamp]).Append('-');
 					}
 					else
 					{
-						timestamp.Append(year23.ToString()).Append('-');
+						timestamp.Append(yearTimestamp.ToString()).Append('-');
 					}
 
 					timestamp.Append(dateStrings[e.Timestamp.Month]).Append('-');
