@@ -133,7 +133,7 @@ namespace LANRORIA.Logger.Logging.Exceptions
             // with time=", then " objType=" closes it.
             sb.Append(this.typeAttribute).Append(e.Exception.GetType().FullName);
             // This closes the last attribute value and the start tag together.
-            sb.Append(Exception_START_TAG_END);
+            sb.Append(EXCEPTION_START_TAG_END);
 
             if (this.xmlFormatOptions.IsIndentationEnabled)
             {
@@ -421,7 +421,7 @@ namespace LANRORIA.Logger.Logging.Exceptions
         /// <summary>
         /// This closes the value of the type attribute and the exception start tag together.
         /// </summary>
-        private const string Exception_START_TAG_END = "\">";
+        private const string EXCEPTION_START_TAG_END = "\">";
         /// <summary>
         /// This closes the value of the type attribute and self-closes the logger element.
         /// </summary>
