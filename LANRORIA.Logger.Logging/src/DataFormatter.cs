@@ -144,9 +144,9 @@ namespace LANRORIA.Logger.Logging
 		{
 			if (_month < 4 || (_month == 4 && _day <= 2) || (_month == 10 && _day >= 30) || _month > 10)
 			{
-				return Constants.ISO_8601_DAYLIGHT_SAVINGS_TIME_ZONE;
+				return Constants.ISO_8601_JANUARY_TIME_ZONE;
 			}
-			return Constants.ISO_8601_TIME_ZONE;
+			return Constants.ISO_8601_JULY_TIME_ZONE;
 		}
 
 		/// <summary>

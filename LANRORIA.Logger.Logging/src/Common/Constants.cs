@@ -100,17 +100,17 @@ namespace LANRORIA.Logger.Logging.Common
         }
 
 		/// <summary>
-		/// ISO_8601_TIME_ZONE holds the local offset on a July day and
-		/// ISO_8601_DAYLIGHT_SAVINGS_TIME_ZONE the offset on a January day. Both are fixed when the
+		/// ISO_8601_JULY_TIME_ZONE holds the local offset on a July day and
+		/// ISO_8601_JANUARY_TIME_ZONE the offset on a January day. Both are fixed when the
 		/// type is first used.
 		/// </summary>
 		static Constants()
 		{
 			DateTime dt = new DateTime(2000, 7, 1);
-			ISO_8601_TIME_ZONE = dt.ToString("zzz");
+			ISO_8601_JULY_TIME_ZONE = dt.ToString("zzz");
 
 			dt = new DateTime(2000, 1, 1);
-			ISO_8601_DAYLIGHT_SAVINGS_TIME_ZONE = dt.ToString("zzz");
+			ISO_8601_JANUARY_TIME_ZONE = dt.ToString("zzz");
 
 			VERSION = new Version(1, 1);
 
@@ -164,8 +164,8 @@ namespace LANRORIA.Logger.Logging.Common
 				yearStrings[i] = Convert.ToString(i);
 		}
 
-		internal static readonly string ISO_8601_TIME_ZONE;
-		internal static readonly string ISO_8601_DAYLIGHT_SAVINGS_TIME_ZONE;
+		internal static readonly string ISO_8601_JULY_TIME_ZONE;
+		internal static readonly string ISO_8601_JANUARY_TIME_ZONE;
 
 		internal static readonly Version VERSION;
 

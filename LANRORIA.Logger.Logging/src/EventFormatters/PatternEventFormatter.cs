@@ -153,8 +153,8 @@ namespace LANRORIA.Logger.Logging.EventFormatters
         }
         #endregion
 
-        static string timeZone = Constants.ISO_8601_TIME_ZONE;
-        static string daylightSavingsTimeZone = Constants.ISO_8601_DAYLIGHT_SAVINGS_TIME_ZONE;
+        static string julyTimeZone = Constants.ISO_8601_JULY_TIME_ZONE;
+        static string januaryTimeZone = Constants.ISO_8601_JANUARY_TIME_ZONE;
         static string[] monthNames = Constants.MonthNames;
         static string[] monthShortNames = Constants.MonthShortNames;
         static string[] weekdayNames = Constants.WeekdayNames;

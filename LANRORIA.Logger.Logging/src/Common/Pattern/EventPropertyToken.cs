@@ -16,8 +16,8 @@ namespace LANRORIA.Logger.Logging.Common.Pattern
 		private const string BLANK_STRING = "";
 		private const char SPACE = ' ';
 
-		private static string timeZone = Constants.ISO_8601_TIME_ZONE;
-		private static string daylightSavingsTimeZone = Constants.ISO_8601_DAYLIGHT_SAVINGS_TIME_ZONE;
+		private static string julyTimeZone = Constants.ISO_8601_JULY_TIME_ZONE;
+		private static string januaryTimeZone = Constants.ISO_8601_JANUARY_TIME_ZONE;
 		private static string[] monthNames = Constants.MonthNames;
 		private static string[] monthShortNames = Constants.MonthShortNames;
 		private static string[] weekdayNames = Constants.WeekdayNames;
@@ -213,24 +213,24 @@ namespace LANRORIA.Logger.Logging.Common.Pattern
 					return timestamp.ToString();
 
 				// Picks a zone string by calendar date only: January to March 31, April 1 and 2,
-				// and October 30 to December 31 give daylightSavingsTimeZone; every other date
-				// gives timeZone. Year and hour play no part.
+				// and October 30 to December 31 give januaryTimeZone; every other date
+				// gives julyTimeZone. Year and hour play no part.
 				case EventPropertyType.TimeZone:
 					switch (e.Timestamp.Month)
 					{
 						case 1: //January
 						case 2: //February
 						case 3: //March
-							return daylightSavingsTimeZone;
+							return januaryTimeZone;
 
 						case 4: //April
 							if (e.Timestamp.Day > 2)
 							{
-								return timeZone;
+								return julyTimeZone;
 							}
 							else
 							{
-								return daylightSavingsTimeZone;
+								return januaryTimeZone;
 							}
 
 						case 5: //May
@@ -238,24 +238,24 @@ namespace LANRORIA.Logger.Logging.Common.Pattern
 						case 7: //July
 						case 8: //August
 						case 9: //September
-							return timeZone;
+							return julyTimeZone;
 
 						case 10: //October
 							if (e.Timestamp.Day < 30)
 							{
-								return timeZone;
+								return julyTimeZone;
 							}
 							else
 							{
-								return daylightSavingsTimeZone;
+								return januaryTimeZone;
 							}
 
 						case 11: //November
 						case 12: //December
-							return daylightSavingsTimeZone;
+							return januaryTimeZone;
 
 						default:
-							return timeZone;
+							return julyTimeZone;
 					}
 
 				case EventPropertyType.MonthName:
@@ -477,17 +477,17 @@ namespace LANRORIA.Logger.Logging.Common.Pattern
 						case 1: //January
 						case 2: //February
 						case 3: //March
-							sb.Append(daylightSavingsTimeZone);
+							sb.Append(januaryTimeZone);
 							return;
 
 						case 4: //April
 							if (e.Timestamp.Day > 2)
 							{
-								sb.Append(timeZone);
+								sb.Append(julyTimeZone);
 							}
 							else
 							{
-								sb.Append(daylightSavingsTimeZone);
+								sb.Append(januaryTimeZone);
 							}
 
 							return;
@@ -497,28 +497,28 @@ namespace LANRORIA.Logger.Logging.Common.Pattern
 						case 7: //July
 						case 8: //August
 						case 9: //September
-							sb.Append(timeZone);
+							sb.Append(julyTimeZone);
 							return;
 
 						case 10: //October
 							if (e.Timestamp.Day < 30)
 							{
-								sb.Append(timeZone);
+								sb.Append(julyTimeZone);
 							}
 							else
 							{
-								sb.Append(daylightSavingsTimeZone);
+								sb.Append(januaryTimeZone);
 							}
 
 							return;
 
 						case 11: //November
 						case 12: //December
-							sb.Append(daylightSavingsTimeZone);
+							sb.Append(januaryTimeZone);
 							return;
 
 						default:
-							sb.Append(timeZone);
+							sb.Append(julyTimeZone);
 							return;
 					}
 
@@ -634,16 +634,16 @@ namespace LANRORIA.Logger.Logging.Common.Pattern
 				case 1: //January
 				case 2: //February
 				case 3: //March
-					return daylightSavingsTimeZone;
+					return januaryTimeZone;
 
 				case 4: //April
 					if (day > 2)
 					{
-						return timeZone;
+						return julyTimeZone;
 					}
 					else
 					{
-						return daylightSavingsTimeZone;
+						return januaryTimeZone;
 					}
 
 				case 5: //May
@@ -651,24 +651,24 @@ namespace LANRORIA.Logger.Logging.Common.Pattern
 				case 7: //July
 				case 8: //August
 				case 9: //September
-					return timeZone;
+					return julyTimeZone;
 
 				case 10: //October
 					if (day < 30)
 					{
-						return timeZone;
+						return julyTimeZone;
 					}
 					else
 					{
-						return daylightSavingsTimeZone;
+						return januaryTimeZone;
 					}
 
 				case 11: //November
 				case 12: //December
-					return daylightSavingsTimeZone;
+					return januaryTimeZone;
 
 				default:
-					return timeZone;
+					return julyTimeZone;
 			}
 		}
 	}
