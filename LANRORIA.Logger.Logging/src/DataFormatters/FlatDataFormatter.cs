@@ -477,7 +477,7 @@ namespace LANRORIA.Logger.Logging.DataFormatters
                     sb.Append(t.Seconds);
                     // The fractional part is written only when the milliseconds are above zero.
                     // For example, 1 day, 2 hours, 3 minutes, 4 seconds and 50 milliseconds
-                    // produce 'P1DT2H3M4.<entry 50>S', and without the milliseconds the result is
+                    // produce 'P1DT2H3M4.050S', and without the milliseconds the result is
                     // 'P1DT2H3M4S'.
                     if (t.Milliseconds > 0)
                     {
