@@ -394,8 +394,8 @@ namespace LANRORIA.Logger.Logging.Common.Pattern
                         {
                             overrideFormattingHints = ParseFormattingHints(tokenFormattingHints, overrideFormattingHints);
                         }
-                        EventPropertyTokenInfo opti = (EventPropertyTokenInfo) ti;
-                        return new EventPropertyToken(opti.PropertyType, "{" + text + "}", overrideFormattingHints.MinimumWidth, overrideFormattingHints.MaximumWidth, overrideFormattingHints.Alignment, overrideFormattingHints.Case);
+                        EventPropertyTokenInfo epti = (EventPropertyTokenInfo) ti;
+                        return new EventPropertyToken(epti.PropertyType, "{" + text + "}", overrideFormattingHints.MinimumWidth, overrideFormattingHints.MaximumWidth, overrideFormattingHints.Alignment, overrideFormattingHints.Case);
                     }
                     return null;
 
