@@ -278,7 +278,6 @@ namespace BrareMex.SCOM.ManagementPack.ConfigurationProgram.Helpers
                 currentRunspaceOmg.Dispose();
             }
             currentRunspaceOmg = null;
-            var c = currentRunspaceConfigurationOmg;
             currentRunspaceConfigurationOmg = null;
             if (mxOmg != null)
             {

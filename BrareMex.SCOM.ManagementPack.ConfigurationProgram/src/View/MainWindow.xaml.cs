@@ -158,8 +158,6 @@ namespace BrareMex.SCOM.ManagementPack.ConfigurationProgram.View
         private void TreeView_SelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
         {
             string selectedPath = string.Empty;
-            object oldValue = e.OldValue;
-            var tree = trvGateways;
             TreeViewItem currentNode = e.NewValue as TreeViewItem;
 
             // Walks up from the selected node, putting each header in front, so Logs under
