@@ -70,8 +70,8 @@ namespace BrareMex.SCOM.ManagementPack.ConfigurationProgram.ViewModel
                 try
                 {
                     Version = asmVer.ToString();
-                    FileVersionInfo myFileVersionInfo1 = FileVersionInfo.GetVersionInfo(asm.Location);
-                    Version = String.Format("{0} ({1})", myFileVersionInfo1.FileVersion.ToString(), asmVer.ToString());
+                    FileVersionInfo fileVersionInfo = FileVersionInfo.GetVersionInfo(asm.Location);
+                    Version = String.Format("{0} ({1})", fileVersionInfo.FileVersion.ToString(), asmVer.ToString());
                 }
                 catch
                 {
