@@ -39,7 +39,7 @@ namespace BrareMex.SCOM.ManagementPack.ConfigurationProgram.View
             (Resources["FlipIn"] as Storyboard).Completed += FlipInCompleted;
             // Sent after the Completed handlers are attached, because showing the first view
             // relies on FlipOutCompleted firing.
-            ChangeMainScreenMessage.Send("Gateways");
+            ChangeMainScreenMessage.Send(ViewTypes.GatewaysView);
         }
 
         private void Window_Unloaded(object sender, RoutedEventArgs e)
@@ -122,15 +122,15 @@ namespace BrareMex.SCOM.ManagementPack.ConfigurationProgram.View
         {
             switch (uri)
             {
-                case "Service":
+                case ViewTypes.ServiceView:
                     return ViewHolder.StaticServiceView;
-                case "ServiceSettings":
+                case ViewTypes.ServiceSettingsView:
                     return ViewHolder.StaticServiceSettingsView;
-                case "Logs":
+                case ViewTypes.LogsView:
                     return ViewHolder.StaticLogsView;
-                case "Gateways":
+                case ViewTypes.GatewaysView:
                     return ViewHolder.StaticGatewaysView;
-                case "About":
+                case ViewTypes.AboutView:
                     return ViewHolder.StaticAboutView;
                 default:
                     return null;
