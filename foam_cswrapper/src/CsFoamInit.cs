@@ -116,8 +116,8 @@ namespace foam_cswrapper
             IntPtr sErr = IntPtr.Zero;
             arg_iErr = FoamUseSnfs(ref sErr, IntPtr.Zero);
             arg_sErr = Marshal.PtrToStringAnsi(sErr);
-            // Besides 0, code 14336 is also treated as success.
-            return (arg_iErr == 0 || arg_iErr == 14336);
+            // Besides 0, FecInitAgain (already initialized) is also treated as success.
+            return (arg_iErr == 0 || arg_iErr == (int)CsFec.FecErr.FecInitAgain);
         }
     }
 }
