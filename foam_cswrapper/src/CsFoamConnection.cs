@@ -282,8 +282,7 @@ namespace foam_cswrapper
   #region Connection Establishment Methods
   public bool startListen(string arg_sInterface, OnConnectDelegate arg_delOnConnect)
   {
-    bool b=startListen(arg_sInterface, 42, 4, arg_delOnConnect);
-    return b;
+    return startListen(arg_sInterface, 42, 4, arg_delOnConnect);
   }
 
 

@@ -2208,8 +2208,7 @@ namespace foam_cswrapper
 
 			try
 			{
-				IntPtr hData = FoamCreateDataUnit();
-				m_hData = hData;
+				m_hData = FoamCreateDataUnit();
 			}
 			catch (Exception e)
 			{
