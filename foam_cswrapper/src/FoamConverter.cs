@@ -169,7 +169,7 @@ namespace foam_cswrapper
                    // The entry starts with Value null, and it is added even when the read fails or
                    // the type is not handled. EnumSerFoamDataArray skips such null entries when
                    // the data is rebuilt.
-                   SerFoamData arg_oFoamSerData = new SerFoamData(sName, arg_Type, null, iIndex);
+                   SerFoamData oFoamSerData = new SerFoamData(sName, arg_Type, null, iIndex);
 
                     switch (arg_Type)
                     {
@@ -178,84 +178,84 @@ namespace foam_cswrapper
                             if (nStat != 0)
                             {
 
-                                arg_oFoamSerData.Value = bValue;
+                                oFoamSerData.Value = bValue;
                             }
                             break;
                         case FOAM_DATA_TYPE.FoamTypeChar:
                             chValue = arg_oData.getChar(sName, '\0', ref nStat, iIndex);
                             if (nStat != 0)
                             {
-                                arg_oFoamSerData.Value = chValue;
+                                oFoamSerData.Value = chValue;
                             }
                             break;
                         case FOAM_DATA_TYPE.FoamTypeShort:
                             shValue = arg_oData.getShort(sName, 0, ref nStat, iIndex);
                             if (nStat != 0)
                             {
-                                arg_oFoamSerData.Value = shValue;
+                                oFoamSerData.Value = shValue;
                             }
                             break;
                         case FOAM_DATA_TYPE.FoamTypeUShort:
                             usValue = arg_oData.getUShort(sName, 0, ref nStat, iIndex);
                             if (nStat != 0)
                             {
-                                arg_oFoamSerData.Value = usValue;
+                                oFoamSerData.Value = usValue;
                             }
                             break;
                         case FOAM_DATA_TYPE.FoamTypeLong:
                             iValue = arg_oData.getLong(sName, 0, ref nStat, iIndex);
                             if (nStat != 0)
                             {
-                                arg_oFoamSerData.Value = iValue;
+                                oFoamSerData.Value = iValue;
                             }
                             break;
                         case FOAM_DATA_TYPE.FoamTypeULong:
                             uiValue = arg_oData.getULong(sName, 0, ref nStat, iIndex);
                             if (nStat != 0)
                             {
-                                arg_oFoamSerData.Value = uiValue;
+                                oFoamSerData.Value = uiValue;
                             }
                             break;
                         case FOAM_DATA_TYPE.FoamTypeLongLong:
                             lValue = arg_oData.getLongLong(sName, 0, ref nStat, iIndex);
                             if (nStat != 0)
                             {
-                                arg_oFoamSerData.Value = lValue;
+                                oFoamSerData.Value = lValue;
                             }
                             break;
                         case FOAM_DATA_TYPE.FoamTypeULongLong:
                             ulValue = arg_oData.getULongLong(sName, 0, ref nStat, iIndex);
                             if (nStat != 0)
                             {
-                                arg_oFoamSerData.Value = ulValue;
+                                oFoamSerData.Value = ulValue;
                             }
                             break;
                         case FOAM_DATA_TYPE.FoamTypeFloat:
                             fValue = arg_oData.getFloat(sName, 0, ref nStat, iIndex);
                             if (nStat != 0)
                             {
-                                arg_oFoamSerData.Value = fValue;
+                                oFoamSerData.Value = fValue;
                             }
                             break;
                         case FOAM_DATA_TYPE.FoamTypeDouble:
                             dValue = arg_oData.getDouble(sName, 0, ref nStat, iIndex);
                             if (nStat != 0)
                             {
-                                arg_oFoamSerData.Value = dValue;
+                                oFoamSerData.Value = dValue;
                             }
                             break;
                         case FOAM_DATA_TYPE.FoamTypeString:
                             sValue = arg_oData.getString(sName, "", ref nStat, iIndex);
                             if (nStat != 0)
                             {
-                                arg_oFoamSerData.Value = sValue;
+                                oFoamSerData.Value = sValue;
                             }
                             break;
                         case FOAM_DATA_TYPE.FoamTypeStringCrypt:
                             sValue = arg_oData.getStringCrypt(sName, "", ref nStat, iIndex);
                             if (nStat != 0)
                             {
-                                arg_oFoamSerData.Value = sValue;
+                                oFoamSerData.Value = sValue;
                             }
                             break;
                         // UChar, Bin and File are not converted, so their entries keep a null
@@ -279,12 +279,12 @@ namespace foam_cswrapper
                                     FOAMSerializer oFoamSerSub = new FOAMSerializer();
 
                                     EnumFoamDataUnit(oData, ref oFoamSerSub);
-                                    arg_oFoamSerData.Value = oFoamSerSub;
+                                    oFoamSerData.Value = oFoamSerSub;
                                 }
                                 break;
                             }
                     }
-                    arg_oFoamSer.Data.Add(arg_oFoamSerData);
+                    arg_oFoamSer.Data.Add(oFoamSerData);
                     // Reuses the handle set up by getFirstIndex for this name only. This handle is
                     // separate from the element handle held by the caller.
                     iIndex = arg_oData.getNextIndex(sName, ref iEnumHandle);
