@@ -130,9 +130,9 @@ namespace foam_cswrapper
         [XmlIgnore]
         public FOAM_DATA_TYPE DataType
         {
-            // Values above FoamTypeBinCrypt are stored as FoamTypeInvalid, so an unknown cast
+            // Values above FoamTypeMax are stored as FoamTypeInvalid, so an unknown cast
             // integer never reaches serialization as a raw number.
-            set { m_fdtFoamType = value > FOAM_DATA_TYPE.FoamTypeBinCrypt ? FOAM_DATA_TYPE.FoamTypeInvalid : value; }
+            set { m_fdtFoamType = value > FOAM_DATA_TYPE.FoamTypeMax ? FOAM_DATA_TYPE.FoamTypeInvalid : value; }
             get { return m_fdtFoamType; }
         }
 
