@@ -116,7 +116,7 @@ namespace TalvoBex
             // the order of the returned entries.
             foreach ( KeyValuePair<string,zoneinfo> kvp in res )
             {
-                zoneinfo zi = (zoneinfo)kvp.Value;
+                zoneinfo zi = kvp.Value;
                 List<string> l = zi.entries;
                 // ArrayList.Adapter wraps the list without copying it, so this sorts the zone
                 // names of the group in place, in default string order.
