@@ -68,7 +68,7 @@ namespace TalvoBex
                 firewallRule.Action = NetFwTypeLib.NET_FW_ACTION_.NET_FW_ACTION_ALLOW;
                 firewallRule.Direction = NetFwTypeLib.NET_FW_RULE_DIRECTION_.NET_FW_RULE_DIR_IN;
                 firewallRule.Enabled = true;
-                firewallRule.Protocol = 256;
+                firewallRule.Protocol = (int)NetFwTypeLib.NET_FW_IP_PROTOCOL_.NET_FW_IP_PROTOCOL_ANY;
                 firewallRule.Profiles = int.MaxValue;
                 firewallRule.Grouping = group;
 
