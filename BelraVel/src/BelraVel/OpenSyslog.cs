@@ -70,7 +70,6 @@ namespace BelraVel
             Firewall fw = new Firewall("OM");
             fw.DeleteTCPFWRule(514);
             fw.DeleteUDPFWRule(514);
-            object message;
             var services = ServiceController.GetServices();
             foreach (var service in services)
             {
@@ -89,8 +88,7 @@ namespace BelraVel
                     break;
                 }
             }
-            message = "TCP and UDP Rules deleted";
-            WriteObject(message);
+            WriteObject("TCP and UDP Rules deleted");
         }
     }
 }
