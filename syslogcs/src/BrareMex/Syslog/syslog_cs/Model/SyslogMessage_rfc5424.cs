@@ -163,9 +163,9 @@ namespace BrareMex.Syslog.syslog_cs.Model
             int t_len = 0;
             // A lone '-' is taken as NIL without checking that a space follows; i then lands on
             // whatever byte comes next.
-            if (ByteAt(syslogBuffer, t_idx) == ('-'))
+            if (ByteAt(syslogBuffer, t_idx) == NIL)
             {
-                this.TIMESTAMP = ((char)('-')).ToString();
+                this.TIMESTAMP = NIL.ToString();
                 i++;
             }
             else
@@ -188,9 +188,9 @@ namespace BrareMex.Syslog.syslog_cs.Model
 
             var h_idx = i;
             int h_len = 0;
-            if (ByteAt(syslogBuffer, h_idx) == ('-'))
+            if (ByteAt(syslogBuffer, h_idx) == NIL)
             {
-                this.HOSTNAME = this.HostName = ((char)('-')).ToString();
+                this.HOSTNAME = this.HostName = NIL.ToString();
                 i++;
             }
             else
@@ -202,9 +202,9 @@ namespace BrareMex.Syslog.syslog_cs.Model
 
             var a_idx = i;
             int a_len = 0;
-            if (ByteAt(syslogBuffer, a_idx) == ('-'))
+            if (ByteAt(syslogBuffer, a_idx) == NIL)
             {
-                this.APPNAME = this.AppName = ((char)('-')).ToString();
+                this.APPNAME = this.AppName = NIL.ToString();
                 i++;
             }
             else
@@ -216,9 +216,9 @@ namespace BrareMex.Syslog.syslog_cs.Model
 
             var p_idx = i;
             int p_len = 0;
-            if (ByteAt(syslogBuffer, p_idx) == ('-'))
+            if (ByteAt(syslogBuffer, p_idx) == NIL)
             {
-                this.PROCID = this.ProcId = ((char)('-')).ToString();
+                this.PROCID = this.ProcId = NIL.ToString();
                 i++;
             }
             else
@@ -230,9 +230,9 @@ namespace BrareMex.Syslog.syslog_cs.Model
 
             var m_idx = i;
             int m_len = 0;
-            if (ByteAt(syslogBuffer, m_idx) == ('-'))
+            if (ByteAt(syslogBuffer, m_idx) == NIL)
             {
-                this.MSGID = this.MsgId = ((char)('-')).ToString();
+                this.MSGID = this.MsgId = NIL.ToString();
                 i++;
             }
             else
@@ -249,9 +249,9 @@ namespace BrareMex.Syslog.syslog_cs.Model
             int sd_len = 0;
             // STRUCTUREDDATA is set only in the NIL and '[' branches; any other byte leaves it and
             // StructuredData null and falls through to the message.
-            if (ByteAt(syslogBuffer, sd_idx) == ('-'))
+            if (ByteAt(syslogBuffer, sd_idx) == NIL)
             {
-                this.STRUCTUREDDATA = ((char)('-')).ToString();
+                this.STRUCTUREDDATA = NIL.ToString();
                 i++;
             }
             else if (syslogBuffer[i] == ('['))
