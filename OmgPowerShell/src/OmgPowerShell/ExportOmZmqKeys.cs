@@ -22,11 +22,9 @@ namespace OmgPowerShell
         {
             get 
             { 
-                bool? tmp = _Save; 
-                bool tmp2 = true;
                 // True only when the switch was explicitly set to true; an unset switch (null)
                 // reads as false.
-                return new SwitchParameter(tmp.GetValueOrDefault() == tmp2 && tmp.HasValue); 
+                return new SwitchParameter(_Save == true); 
             }
             set { _Save = value; }
         }    
