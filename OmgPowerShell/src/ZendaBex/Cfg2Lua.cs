@@ -58,7 +58,7 @@ namespace ZendaBex
             // Starts true and turns false after the first member. A separator is written only when
             // it is false, so the first member at each level gets no leading comma. Each recursive
             // call has its own copy.
-            bool needComma = true;
+            bool first = true;
             FOAM_DATA_TYPE subtype;
             string subname = "";
             IntPtr hEnum = (IntPtr)0;
@@ -93,7 +93,7 @@ namespace ZendaBex
             subtype = hData.getFirstElement(ref subname, ref hEnum);
             while (subtype != FOAM_DATA_TYPE.FD_NOT_DEFINED)
             {
-                if (!needComma)
+                if (!first)
                 {
                     // The separator ends the previous member's line; a member never ends with its
                     // own newline.
@@ -769,7 +769,7 @@ namespace ZendaBex
                 }
 
                 // Set after every member, so every later member is preceded by ",\n".
-                needComma = false;
+                first = false;
                 subtype = hData.getNextElement(ref subname, ref hEnum);
             }
 
