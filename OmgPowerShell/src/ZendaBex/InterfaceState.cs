@@ -314,7 +314,7 @@ namespace ZendaBex
                                 string ilid = parts[0].Substring(parts[0].IndexOf(':') + 1);
                                 string l1state = parts[1].Substring(parts[1].IndexOf(':') + 1);
                                 string l2state = parts[2].Substring(parts[2].IndexOf(':') + 1);
-                                string n1c = parts[3].Substring(parts[3].IndexOf(':') + 1);
+                                string callCount = parts[3].Substring(parts[3].IndexOf(':') + 1);
 
                                 foreach (InterfaceState ifs in ret)
                                 {
@@ -328,10 +328,10 @@ namespace ZendaBex
                                         {
                                             ifs.State = "disabled";
                                         }
-                                        int nc1 = 0;
-                                        if (int.TryParse(n1c, out nc1))
+                                        int calls = 0;
+                                        if (int.TryParse(callCount, out calls))
                                         {
-                                            ifs.CallCount = nc1;
+                                            ifs.CallCount = calls;
                                         }
                                         ifs.RawState = state;
 
