@@ -34,13 +34,13 @@ namespace OmgPowerShell
         string intfType = "";
         string intfIndex = "";
 
-        string workDir = SafeFileStream.GetTempFile("omg");
+        string tmpCfg = SafeFileStream.GetTempFile("omg");
         try
         {
-          omg.ScpDownloadFile("/data/", "config.cfg", workDir, true);
+          omg.ScpDownloadFile("/data/", "config.cfg", tmpCfg, true);
 
           foam_cswrapper.CsFoamDataUnit cfgData = new foam_cswrapper.CsFoamDataUnit(true);
-          cfgData.readData(workDir);
+          cfgData.readData(tmpCfg);
           if (cfgData.isData())
           {
             foam_cswrapper.CsFoamDataUnit channelDataUnit = new foam_cswrapper.CsFoamDataUnit();
@@ -112,8 +112,8 @@ namespace OmgPowerShell
         }
         finally
         {
-          if (!String.IsNullOrEmpty(workDir) && File.Exists(workDir))
-            File.Delete(workDir);
+          if (!String.IsNullOrEmpty(tmpCfg) && File.Exists(tmpCfg))
+            File.Delete(tmpCfg);
         }
       }
     }
